@@ -271,7 +271,7 @@ public class DataManager : MonoBehaviour
             }
         }
 
-        int activeInventoryHouseCount = activeInventory.Container.Count(x => x.objectType == objectType.Huis || x.objectType == objectType.TweeOnderEenKap || x.objectType == objectType.Vrijstaand || x.objectType == objectType.AppartementenComplex);
+        int activeInventoryHouseCount = activeInventory.Container.Count(x => x.objectType == objectType.Tussenwoning || x.objectType == objectType.TweeOnderEenKap || x.objectType == objectType.Vrijstaand || x.objectType == objectType.AppartementenComplex);
         if (activeInventoryHouseCount > gameFlow.aantalWoonObjecten && gameFlow.missionsCompleted.Sum() == 0 && gameFlow.gameModeActive == 1)
         {
             gameFlow.UpdateMissionProgressLabel(true);
@@ -339,7 +339,7 @@ public class DataManager : MonoBehaviour
         {
             if (activeInventory.Container[i].ID != 0)
             {
-                if (activeInventory.Container[i].objectType == objectType.Huis)
+                if (activeInventory.Container[i].objectType == objectType.Tussenwoning)
                 {
                     rijtjesHuisAantal += activeInventory.Container[i].aantalEenheden;
                     huisAantal += activeInventory.Container[i].aantalEenheden;

@@ -3,15 +3,22 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public static class AudioListener
+    public class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1f;
         public static bool pause { get; set; }
     }
 
+    public static class AudioSettings
+    {
+        public static int outputSampleRate => 48000;
+    }
+
     public class AudioClip : Object
     {
         public float length { get; set; } = 1f;
+        public float[] samples = new float[0];
+        public bool SetData(float[] data, int offsetSamples) { samples = (float[])data.Clone(); return true; }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new AudioClip { name = name, length = (float)lengthSamples / frequency };
     }
 

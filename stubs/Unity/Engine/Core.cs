@@ -78,6 +78,13 @@ namespace UnityEngine
         public static void OpenURL(string url) => Debug.Log($"[Application] OpenURL {url}");
     }
 
+    public static class SystemInfo
+    {
+        public static int graphicsMemorySize => 4096;
+        public static bool supportsComputeShaders => true;
+        public static int processorCount => Environment.ProcessorCount;
+    }
+
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
     public static class Screen
     {

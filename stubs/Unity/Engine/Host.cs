@@ -106,6 +106,7 @@ namespace UnityStandIn
         public static void Reset()
         {
             World.Reset();
+            PhotonHost.Reset();
             context.Drain();
             lock (Log) Log.Clear();
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.timeSinceLevelLoad = 0f;
@@ -117,6 +118,9 @@ namespace UnityStandIn
             AudioListener.volume = 1f;
             AudioListener.pause = false;
             UnityEngine.SceneManagement.SceneManager.ResetState();
+            RenderSettings.ResetState();
+            QualitySettings.ResetState();
+            UnityEngine.Rendering.GraphicsSettings.ResetState();
         }
 
         /// <summary>Reads PlayerPrefs from its file again, as a new run of the game does.</summary>

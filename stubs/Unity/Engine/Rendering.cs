@@ -52,6 +52,7 @@ namespace UnityEngine
         public void EnableKeyword(string k) => keywords.Add(k);
         public void DisableKeyword(string k) => keywords.Remove(k);
         public bool IsKeywordEnabled(string k) => keywords.Contains(k);
+        public bool SetPass(int pass) => true;
         public void CopyPropertiesFromMaterial(Material m) { foreach (var p in m.props) props[p.Key] = p.Value; }
     }
 
@@ -144,7 +145,7 @@ namespace UnityEngine
         public Material[] materials { get { if (!instanced) { mats = mats.Select(m => m != null ? new Material(m) : null).ToArray(); instanced = true; } return mats; } set => mats = value; }
         public int sortingOrder;
         public string sortingLayerName = "Default";
-        public bool shadowCastingMode;
+        public UnityEngine.Rendering.ShadowCastingMode shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
         public void GetPropertyBlock(MaterialPropertyBlock block) { }
         public void SetPropertyBlock(MaterialPropertyBlock block) { }
     }
@@ -166,6 +167,10 @@ namespace UnityEngine
         public bool useWorldSpace = true, loop;
         public float startWidth = 1f, endWidth = 1f, widthMultiplier = 1f;
         public Color startColor = Color.white, endColor = Color.white;
+        public Gradient colorGradient = new Gradient();
+        public LineTextureMode textureMode;
+        public bool receiveShadows = true;
+        public AnimationCurve widthCurve = new AnimationCurve();
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
         public void SetPosition(int index, Vector3 p) => points[index] = p;
         public Vector3 GetPosition(int index) => points[index];
@@ -242,6 +247,62 @@ namespace UnityEngine
         }
         public Ray ScreenPointToRay(Vector3 sp) => ViewportPointToRay(ScreenToViewportPoint(sp));
         public void Render() { }
+        public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
+        public Matrix4x4 worldToCameraMatrix => Matrix4x4.identity;
+    }
+
+    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
+
+    public struct Matrix4x4
+    {
+        public float m00, m11, m22, m33;
+        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 };
+    }
+
+    /// <summary>Immediate-mode drawing: nothing is drawn here.</summary>
+    public static class GL
+    {
+        public const int QUADS = 7, LINES = 1, TRIANGLES = 4;
+        public static void PushMatrix() { }
+        public static void PopMatrix() { }
+        public static void LoadIdentity() { }
+        public static void LoadProjectionMatrix(Matrix4x4 m) { }
+        public static void MultMatrix(Matrix4x4 m) { }
+        public static void Begin(int mode) { }
+        public static void End() { }
+        public static void Color(Color c) { }
+        public static void TexCoord2(float x, float y) { }
+        public static void Vertex(Vector3 v) { }
+    }
+
+    /// <summary>Frustum planes of a camera (its view volume from near to far clip plane), tested for real.</summary>
+    public static class GeometryUtility
+    {
+        public static Plane[] CalculateFrustumPlanes(Camera cam)
+        {
+            Vector3 C(float x, float y, float z) => cam.ViewportToWorldPoint(new Vector3(x, y, z));
+            float n = cam.nearClipPlane, f = cam.farClipPlane;
+            Vector3 nbl = C(0, 0, n), ntl = C(0, 1, n), ntr = C(1, 1, n), nbr = C(1, 0, n);
+            Vector3 fbl = C(0, 0, f), ftl = C(0, 1, f), ftr = C(1, 1, f), fbr = C(1, 0, f);
+            Vector3 inside = C(0.5f, 0.5f, (n + f) / 2f);
+            Plane P(Vector3 a, Vector3 b, Vector3 c)
+            {
+                Vector3 normal = Vector3.Cross(b - a, c - a).normalized;
+                if (Vector3.Dot(normal, inside - a) < 0) normal = -normal;
+                return new Plane(normal, a);
+            }
+            return new[] { P(nbl, ntl, fbl), P(nbr, ntr, fbr), P(nbl, nbr, fbl), P(ntl, ntr, ftl), P(nbl, ntl, nbr), P(fbl, ftl, fbr) };
+        }
+        public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
+        {
+            foreach (Plane p in planes)
+            {
+                Vector3 e = bounds.extents;
+                float r = e.x * Mathf.Abs(p.normal.x) + e.y * Mathf.Abs(p.normal.y) + e.z * Mathf.Abs(p.normal.z);
+                if (Vector3.Dot(p.normal, bounds.center) + p.distance + r < 0) return false;
+            }
+            return true;
+        }
     }
 
     public class Collider : Component

@@ -85,7 +85,7 @@ public class NeighborhoodFeedback : MonoBehaviour
 
         for (int i = 0; i < activeInventory.Container.Count; i++)
         {
-            if (activeInventory.Container[i].objectType == objectType.Rijtjeshuis ||
+            if (activeInventory.Container[i].objectType == objectType.Tussenwoning ||
                 activeInventory.Container[i].objectType == objectType.TweeOnderEenKap ||
                 activeInventory.Container[i].objectType == objectType.Vrijstaand)
             {

@@ -26,4 +26,9 @@ public class QuizPayload
         int maxIndex = (answers != null && answers.Length > 0) ? answers.Length - 1 : 0;
         this.correctIndex = Mathf.Clamp(correctIndex, 0, maxIndex);
     }
+
+    public QuizPayload(string title, string[] options, int correctIndex, int timeLimitSeconds, Sprite imageSprite, string explain)
+        : this(title, options, correctIndex, timeLimitSeconds, (AudioClip)null, explain)
+    {
+    }
 }

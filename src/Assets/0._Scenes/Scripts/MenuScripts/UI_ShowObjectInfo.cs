@@ -106,7 +106,7 @@ public class UI_ShowObjectInfo : MonoBehaviour
                 verbruikKPI.GetComponentInChildren<TextMeshProUGUI>().text = activeInventory.Container[i].jaarlijkseVerbruikTotaal.ToString("N0", culture) + " kWh";
                 opwekKPI.GetComponentInChildren<TextMeshProUGUI>().text = activeInventory.Container[i].jaarlijkseOpwekTotaal.ToString("N0", culture) + " kWh";
 
-                if (activeInventory.Container[i].objectType == objectType.EengezinsWoning
+                if (activeInventory.Container[i].objectType == objectType.Tussenwoning
                     || activeInventory.Container[i].objectType == objectType.TweeOnderEenKap
                     || activeInventory.Container[i].objectType == objectType.Vrijstaand
                     || activeInventory.Container[i].objectType == objectType.AppartementenComplex)
@@ -341,7 +341,7 @@ public class UI_ShowObjectInfo : MonoBehaviour
         {
             if (woningID == activeInventory.Container[i].ID)
             {
-                if (activeInventory.Container[i].objectType == objectType.EengezinsWoning
+                if (activeInventory.Container[i].objectType == objectType.Tussenwoning
                     || activeInventory.Container[i].objectType == objectType.TweeOnderEenKap
                     || activeInventory.Container[i].objectType == objectType.Vrijstaand
                     || activeInventory.Container[i].objectType == objectType.AppartementenComplex)

@@ -1,0 +1,4 @@
+public interface IPausable
+{
+    void OnPauseChanged(bool paused);
+}

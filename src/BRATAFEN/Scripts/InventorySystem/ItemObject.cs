@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public enum itemType
+{
+    Default
+}
+
+public abstract class ItemObject : ScriptableObject
+{
+    public itemType type;
+}
