@@ -217,9 +217,11 @@ namespace UnityStandIn
                 int index = comp.gameObject.components.IndexOf(comp);
                 return copy.components[index];
             }
+            if (original is Material material) return new Material(material) { name = material.name + "(Clone)" };
             if (!(original is GameObject source))
             {
-                Object asset = (Object)CloneFields(original, new Dictionary<object, object>());
+                var asset = (Object)Activator.CreateInstance(original.GetType(), true);
+                CopyFields(original, asset, new Dictionary<object, object>());
                 asset.name = original.name + "(Clone)";
                 return asset;
             }
@@ -280,51 +282,53 @@ namespace UnityStandIn
         static bool OwnEngineState(FieldInfo f) => f.DeclaringType.Assembly == typeof(Object).Assembly && f.DeclaringType.Namespace == "UnityEngine" &&
             (f.DeclaringType == typeof(Component) || f.DeclaringType == typeof(GameObject));
 
+        // Unity copies serialized state: of the game's scripts the public and [SerializeField] fields, while the
+        // engine's own components (these stand-ins) carry all their state. Runtime listeners are not copied.
+        static readonly object Skip = new object();
+        static bool Serialized(FieldInfo f) => !f.IsStatic && !f.IsNotSerialized && !OwnEngineState(f) && !typeof(Delegate).IsAssignableFrom(f.FieldType) &&
+            (f.DeclaringType.Assembly == typeof(Object).Assembly || f.IsPublic || f.IsDefined(typeof(SerializeField)));
+
         static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
             foreach (FieldInfo f in Fields(src.GetType()))
             {
-                if (OwnEngineState(f) || f.IsInitOnly && f.FieldType.IsGenericType && f.DeclaringType.Assembly == typeof(Object).Assembly && false) continue;
-                f.SetValue(dst, CopyValue(f.GetValue(src), map, f.DeclaringType.Assembly != typeof(Object).Assembly));
+                if (!Serialized(f)) continue;
+                object v = CopyValue(f.GetValue(src), map);
+                if (v != Skip) f.SetValue(dst, v);
             }
         }
 
-        static object CopyValue(object value, Dictionary<object, object> map, bool deepForGame)
+        static object CopyValue(object value, Dictionary<object, object> map)
         {
             if (value == null) return null;
             if (map.TryGetValue(value, out var mapped)) return mapped;
             Type t = value.GetType();
             if (value is Object) return value;                      // references outside the copied tree stay
-            if (t.IsPrimitive || t.IsEnum || value is string || t.IsValueType && !HasReferences(t)) return value;
+            if (t.IsPrimitive || t.IsEnum || value is string || t.IsValueType) return value;
+            if (value is UnityEngine.Events.UnityEventBase) return Activator.CreateInstance(t);
             if (value is Array arr)
             {
                 var na = Array.CreateInstance(t.GetElementType(), arr.Length);
-                for (int i = 0; i < arr.Length; i++) na.SetValue(CopyValue(arr.GetValue(i), map, deepForGame), i);
+                for (int i = 0; i < arr.Length; i++) { object v = CopyValue(arr.GetValue(i), map); na.SetValue(v == Skip ? null : v, i); }
                 return na;
             }
-            if (value is Delegate) return value;
-            if (t.IsGenericType && value is IList list && t.GetConstructor(Type.EmptyTypes) != null)
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var nl = (IList)Activator.CreateInstance(t);
-                foreach (object o in list) nl.Add(CopyValue(o, map, deepForGame));
+                foreach (object o in (IList)value) { object v = CopyValue(o, map); nl.Add(v == Skip ? null : v); }
                 return nl;
             }
-            if (t.IsValueType) return value;
-            if (!t.IsSerializable && !deepForGame) return CloneFields(value, map);
-            if (t.IsSerializable || t.Assembly == typeof(Object).Assembly) return CloneFields(value, map);
-            return value;
+            if (t.IsSerializable && !(value is IDictionary) && !(value is Delegate)) return CloneFields(value, map);
+            return Skip;
         }
-
-        static bool HasReferences(Type t) => Fields(t).Any(f => !f.FieldType.IsValueType || f.FieldType.IsValueType && f.FieldType != t && !f.FieldType.IsPrimitive && !f.FieldType.IsEnum && HasReferences(f.FieldType));
 
         static object CloneFields(object value, Dictionary<object, object> map)
         {
             Type t = value.GetType();
-            if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return value;
+            if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return Skip;
             object copy = Activator.CreateInstance(t, true);
             map[value] = copy;
-            foreach (FieldInfo f in Fields(t))
-                if (!OwnEngineState(f)) f.SetValue(copy, CopyValue(f.GetValue(value), map, true));
+            CopyFields(value, copy, map);
             return copy;
         }
     }
