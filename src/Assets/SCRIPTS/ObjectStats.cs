@@ -7,6 +7,12 @@ public class ObjectStats : MonoBehaviour
     public int ID;
     public TMP_Text Label;      //Naamlabel; de parent is de label-container onder "ObjectCanvas"
 
+    void Awake()
+    {
+        //Het naamlabel staat in de label-container onder "ObjectCanvas"
+        if (Label == null) Label = GetComponentInChildren<TMP_Text>(true);
+    }
+
     void Start()
     {
         //Een gebouw dat bij het laden is herbouwd heeft zijn opgeslagen ID al gekregen

@@ -72,6 +72,7 @@ namespace UnityEngine
         public static Object Load(string path, Type type)
         {
             if (path.Contains('\\')) return null;   // Unity's paths use '/'
+            if (hostAssets.TryGetValue(path, out Object hosted) && type.IsInstanceOfType(hosted)) return hosted;
             foreach (string file in Files(path))
             {
                 if (cache.TryGetValue((file, type), out Object cached)) return cached;
@@ -89,6 +90,12 @@ namespace UnityEngine
         }
         public static Object[] LoadAll(string path) => LoadAll<Object>(path);
         public static void UnloadUnusedAssets() { }
+
+        // ---- host side (not part of Unity) ----
+        static readonly Dictionary<string, Object> hostAssets = new Dictionary<string, Object>();
+        /// <summary>Host: Load(path) returns this asset in place of the shipped file (as another build's Resources folder would), until Host.Reset.</summary>
+        public static void SetHostAsset(string path, Object asset) => hostAssets[path] = asset;
+        internal static void ResetHostAssets() => hostAssets.Clear();
 
         static Object LoadFile(string file, Type type)
         {

@@ -69,6 +69,7 @@ namespace UnityStandIn
                 Time.time += Time.deltaTime;
                 Time.timeSinceLevelLoad += Time.deltaTime;
                 World.RunStarts();
+                World.SendMouseEvents();
                 World.CallAll("Update");
                 Coroutines.Tick();
                 Invokes.Tick();
@@ -78,6 +79,15 @@ namespace UnityStandIn
                 Input.EndFrame();
             }
             finally { SynchronizationContext.SetSynchronizationContext(previous); }
+        }
+
+        /// <summary>A left click at a screen point: the button goes down for one frame (OnMouseDown on the collider hit), then up.</summary>
+        public static void Click(Vector3 screenPoint)
+        {
+            Input.mousePosition = screenPoint;
+            Input.Press(KeyCode.Mouse0);
+            Step();
+            Input.Release(KeyCode.Mouse0);
         }
 
         /// <summary>Steps frames of the given length until the given (unscaled) seconds have passed.</summary>
@@ -115,6 +125,7 @@ namespace UnityStandIn
             QuitRequested = false;
             Input.ResetState();
             PlayerPrefs.Reload();
+            Resources.ResetHostAssets();
             AudioListener.volume = 1f;
             AudioListener.pause = false;
             UnityEngine.SceneManagement.SceneManager.ResetState();

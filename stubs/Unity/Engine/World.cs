@@ -193,6 +193,17 @@ namespace UnityStandIn
                         Lifecycle.Call(c, name);
         }
 
+        // Unity's mouse events: on the frame the left button goes down, OnMouseDown goes to the scripts on the object
+        // whose collider the ray of Camera.main through Input.mousePosition hits first.
+        public static void SendMouseEvents()
+        {
+            if (!Input.GetMouseButtonDown(0)) return;
+            Camera cam = Camera.main;
+            if (cam == null || !Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out RaycastHit hit)) return;
+            foreach (Component c in hit.collider.gameObject.components.ToList())
+                if (c is MonoBehaviour mb && !c.destroyed && mb.isActiveAndEnabled) Lifecycle.Call(c, "OnMouseDown");
+        }
+
         public static void UnloadScene()
         {
             foreach (GameObject go in Objects().Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToList())

@@ -52,6 +52,8 @@ public class AddToActiveInventory : MonoBehaviour
         {
             if (BuildableGridObjectTypeSO == buildableGridObjectTypeSO)
             {
+                RPC_StoreInActiveInventory(BuildableGridObjectTypeSO.objectName);
+
                 if (PhotonNetwork.InRoom)
                 {
                     PhotonView photonView = PhotonView.Get(this);

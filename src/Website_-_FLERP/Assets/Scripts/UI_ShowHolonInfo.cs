@@ -371,6 +371,9 @@ public class UI_ShowHolonInfo : MonoBehaviour
         int fallbackWeek,
         List<double> weekBuffer)
     {
+        // Zonder profiel (lege stad) blijft de standaardweek staan
+        if (data.Count == 0) return fallbackWeek;
+
         // Detecteer jaar
         int year = data.Keys.Max().Year;
 
