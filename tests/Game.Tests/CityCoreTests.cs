@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
+using Photon.Pun;
+using Photon.Realtime;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
@@ -125,5 +127,218 @@ public class CityCoreTests : GameTest
         Assert.Equal(holon.totaalNettoPerUur.Values.Min(), city.GameFlow.bbTerug);
         Assert.Equal("Gebied - 6 woningen", Text(city.Dashboard, "gebiedLabel"));
         Assert.Empty(CityScene.Errors());
+    }
+
+    [Fact]
+    public void A_click_on_a_building_opens_the_object_panel_with_its_data_measures_and_week_graph()
+    {
+        var city = new CityScene();
+        ObjectStats homes = city.Place("Tussenwoning", 0, 0), battery = city.Place("Buurtbatterij", 2, 0), energiehuis = city.Place("Energiehuis", 4, 0);
+        UI_ShowObjectInfo panel = city.ObjectPanel;
+
+        city.Click(homes);
+
+        Assert.Equal(homes.ID, panel.selectedObjectID);
+        Assert.True(panel.GetComponent<Animator>().GetBool("open"));
+        Assert.Equal(("Tussenwoning", "", city.Slot(1).beschrijving), (Text(panel, "objectSubtitle"), city.NameInput.text, Text(panel, "objectDescription")));
+        Assert.Equal("€ 0", Read<GameObject>(panel, "financeKPI").GetComponentsInChildren<TextMeshProUGUI>()[1].text);
+        Assert.Equal(("24.000 kWh", "0 kWh"), (Text(panel, "verbruikKPI"), Text(panel, "opwekKPI")));
+        Assert.True(Read<GameObject>(panel, "measures").activeSelf && city.Zon.GetComponent<Button>().interactable && city.Thermostaat.GetComponent<Button>().interactable);
+        Assert.Equal(168, panel.graphChart.DataSource.Points("Energie Huishouden").Count);
+
+        city.Click(battery);
+        Assert.False(Read<GameObject>(panel, "measures").activeSelf);
+        Assert.True(city.BatterySlider.gameObject.activeSelf);
+        Assert.Equal("Capaciteit: 1.000 kWh", Text(city.BatterySlider, "valueText"));
+
+        city.Click(energiehuis);
+        Assert.True(Read<GameObject>(panel, "measures_Energiehuis").activeSelf);
+        Assert.Empty(CityScene.Errors());
+    }
+
+    [Fact]
+    public void Typing_a_name_names_the_building_and_shows_its_label()
+    {
+        var city = new CityScene();
+        ObjectStats homes = city.Place("Tussenwoning", 0, 0);
+        city.Click(homes);
+
+        city.NameInput.Type("Zonnehof");
+
+        Assert.Equal("Zonnehof", city.Slot(homes.ID).givenObjectName);
+        Assert.Equal("Zonnehof", homes.Label.text);
+        Assert.True(homes.Label.transform.parent.gameObject.activeInHierarchy);
+    }
+
+    [Fact]
+    public void Changing_the_homes_of_a_block_updates_its_totals_panel_holon_and_dashboard()
+    {
+        var city = new CityScene();
+        city.Click(city.Place("Tussenwoning", 0, 0));
+
+        city.HomesInput.Type("10");
+        Host.Run(0.25f);
+
+        Assert.Equal(10, city.Slot(1).aantalEenheden);
+        Assert.Equal(40000.0, city.Slot(1).jaarlijkseVerbruikTotaal, 2);
+        Assert.Equal("40.000 kWh", Text(city.ObjectPanel, "verbruikKPI"));
+        Assert.Equal(40000.0, city.Holons.Container[0].jaarlijkseVerbruikTotaal, 2);
+        Assert.Equal("40.000 kWh", Text(city.Dashboard, "consumptie_Quickview"));
+        Assert.Equal("Gebied - 10 woningen", Text(city.Dashboard, "gebiedLabel"));
+    }
+
+    [Fact]
+    public void Measures_of_the_selected_block_apply_to_all_blocks_of_its_type()
+    {
+        var city = new CityScene();
+        ObjectStats a = city.Place("Tussenwoning", 0, 0);
+        city.Place("Tussenwoning", 2, 0);
+        city.Place("Vrijstaand", 4, 0);
+        city.Click(a);
+        foreach (MeasureToggle m in new[] { city.Zon, city.Batterij, city.Thermostaat }) m.GetComponent<Button>().onClick.Invoke();
+
+        city.ApplyToAllButton.onClick.Invoke();
+
+        InventorySlot first = city.Slot(1), second = city.Slot(2);
+        Assert.Equal((5, 5, true), (second.aantalPanelenPerWooneenheid, second.thuisbatterijCapaciteit, second.gedrag_thermostaat));
+        Assert.Equal((first.jaarlijkseOpwekTotaal, first.jaarlijkseVerbruikTotaal, first.totaleInvestering), (second.jaarlijkseOpwekTotaal, second.jaarlijkseVerbruikTotaal, second.totaleInvestering));
+        Assert.True(second.jaarlijkseOpwekTotaal > 0);
+        Assert.Equal((0, 0, false), (city.Slot(3).aantalPanelenPerWooneenheid, city.Slot(3).thuisbatterijCapaciteit, city.Slot(3).gedrag_thermostaat));
+        Assert.Equal(2 * first.jaarlijkseOpwekTotaal, city.Holons.Container[0].jaarlijkseOpwekTotaal, 2);
+    }
+
+    [Fact]
+    public void Choosing_a_holon_moves_the_building_there_and_colours_its_image()
+    {
+        var city = new CityScene();
+        for (int i = 2; i <= 4; i++) city.Holons.Container.Add(new HolonSlot { holonName = "Holon " + i });   // as a loaded save holds them
+        ObjectStats homes = city.Place("Tussenwoning", 0, 0);
+        city.Click(homes);
+
+        city.HolonDropdown.Choose(1);
+
+        Assert.Equal(1, city.Slot(homes.ID).holonID);
+        Assert.Equal(new Color(0.941f, 0.743f, 0.47f, 1f), homes.transform.Find("ObjectCanvas/HolonIcon").GetComponent<Image>().color);
+        Assert.Equal((0.0, 24000.0), (city.Holons.Container[0].jaarlijkseVerbruikTotaal, Math.Round(city.Holons.Container[1].jaarlijkseVerbruikTotaal, 2)));
+    }
+
+    [Fact]
+    public void Removing_buildings_destroys_and_forgets_them_and_the_totals_drop()
+    {
+        var city = new CityScene();
+        ObjectStats homes = city.Place("Tussenwoning", 0, 0), battery = city.Place("Buurtbatterij", 2, 0), energiehuis = city.Place("Energiehuis", 4, 0);
+
+        city.Click(battery);
+        city.RemoveButton.onClick.Invoke();
+        Host.Step();
+
+        Assert.True(battery == null);
+        Assert.False(city.Registry.TryGet(2, out _));
+        Assert.Null(city.Slot(2));
+        Assert.Equal(0, city.HolonManager.buurtbatterijCapaciteit);
+        Assert.Equal(0.0, city.Holons.Container[0].totaleInvestering);
+
+        city.Click(energiehuis);
+        city.RemoveButton.onClick.Invoke();
+        Assert.False(city.UpdateObjectData.energiehuisPlaced);
+        Assert.Contains(city.Types["Energiehuis"], city.Grid.buildableGridObjectTypeSOList);
+
+        city.Click(homes);
+        city.RemoveButton.onClick.Invoke();
+        Host.Step();
+        Assert.Empty(city.ActiveInventory.Container);
+        Assert.Equal("0 kWh", Text(city.Dashboard, "consumptie_Quickview"));
+        Assert.Empty(CityScene.Errors());
+    }
+
+    // ---- rules ----
+
+    [Fact]
+    public void The_csv_skips_its_header_short_and_non_numeric_rows_reads_decimal_commas_and_takes_unparsable_values_as_zero()
+    {
+        Resources.SetHostAsset("ProfielenLocalEnergyGame", new TextAsset("1;9;9;9;9\r\n2;0,5;0,25;1,5;2\n\n3;0,1;0,2\nx;1;1;1;1\r\n4;abc;1,0;1e-3;1\n"));
+        var p = Make<EnergyProfileData>("Profiles");
+        Host.Step();
+
+        DateTime hour2 = new DateTime(2024, 1, 1, 1, 0, 0), hour4 = hour2.AddHours(2);
+        Assert.Equal(new[] { hour2, hour4 }, p.woningVerbruikFracties.Keys);
+        Assert.Equal((0.5, 0.25, 1.5, 2.0), (p.zonneEnergieFracties[hour2], p.windmolenFracties[hour2], p.woningVerbruikFracties[hour2], p.woningWarmtepompFracties[hour2]));
+        Assert.Equal((0.0, 1.0, 0.001), (p.zonneEnergieFracties[hour4], p.windmolenFracties[hour4], p.woningVerbruikFracties[hour4]));
+        Assert.Contains("Failed to parse: abc", Host.Messages(LogType.Warning));
+    }
+
+    [Theory]
+    [InlineData("Tussenwoning", false, 4000)]
+    [InlineData("TweeOnderEenKap", false, 5100)]
+    [InlineData("Vrijstaand", false, 6000)]
+    [InlineData("AppartementenComplex", false, 4000)]
+    [InlineData("TweeOnderEenKap", true, 3500 + 1600 * 0.93)]
+    [InlineData("Vrijstaand", true, 4000 + 2000 * 0.93)]
+    public void A_home_uses_its_type_s_yearly_energy_and_the_thermostat_lowers_the_heat_pump(string type, bool thermostat, double perHome)
+    {
+        var city = new CityScene();
+        ObjectStats home = city.Place(type, 0, 0);
+        city.Click(home);
+        if (thermostat) city.Thermostaat.GetComponent<Button>().onClick.Invoke();
+
+        InventorySlot slot = city.Slot(home.ID);
+        Assert.Equal(perHome, slot.jaarlijkseVerbruikPerHuishouden, 2);
+        Assert.Equal(perHome * slot.aantalEenheden, slot.jaarlijkseVerbruikTotaal, 2);
+        Assert.True(Read<GameObject>(city.ObjectPanel, "measures").activeSelf);
+        Assert.Equal(168, city.ObjectPanel.graphChart.DataSource.Points("Energie Huishouden").Count);
+    }
+
+    [Theory]
+    [InlineData("ZonneparkT", 3000, 3000 * 450 * 0.3)]
+    [InlineData("ZonneparkNI", 1000, 1000 * 450 * 0.5)]
+    public void Both_solar_parks_produce_one_hectare_of_panels(string type, double panels, double investment)
+    {
+        var city = new CityScene();
+        ObjectStats park = city.Place(type, 0, 0);
+
+        InventorySlot slot = city.Slot(park.ID);
+        Assert.Equal(panels * 450 * 0.96 * city.Profiles.zonneEnergieFracties.Values.Sum(), slot.jaarlijkseOpwekTotaal, 2);
+        Assert.Equal(investment, slot.totaleInvestering, 0);
+        Assert.Equal(slot.jaarlijkseOpwekTotaal, city.Holons.Container[0].jaarlijkseOpwekTotaal, 2);
+    }
+
+    [Fact]
+    public void Terraced_homes_count_as_rijtjeswoningen_and_every_home_type_as_homes()
+    {
+        var city = new CityScene();
+        foreach (var (type, x) in new[] { ("Tussenwoning", 0), ("TweeOnderEenKap", 2), ("Vrijstaand", 4), ("AppartementenComplex", 6), ("WindmolenKlein", 8) }) city.Place(type, x, 0);
+        Host.Run(0.25f);
+
+        Assert.Equal((32, 6, 20, 4), (city.GameFlow.housesBuiltCount, city.GameFlow.rijtjesWoningenCount, city.GameFlow.appartementCount, city.GameFlow.aantalWoonObjecten));
+        Assert.Equal("Gebied - 32 woningen", Text(city.Dashboard, "gebiedLabel"));
+    }
+
+    [Fact]
+    public void A_building_placed_without_a_build_condition_keeps_ID_0_and_is_not_registered()
+    {
+        var city = new CityScene();
+        city.Types["WindmolenKlein"].enableBuildCondition = false;
+
+        ObjectStats built = city.Place("WindmolenKlein", 0, 0);
+
+        Assert.Equal(0, built.ID);
+        Assert.Empty(city.ActiveInventory.Container);
+        Assert.False(city.Registry.TryGet(0, out _));
+        Assert.Contains("[Registry] Not registering ID=0", Host.Messages(LogType.Warning));
+    }
+
+    [Fact]
+    public void In_a_room_the_builder_stores_the_building_once()
+    {
+        var city = new CityScene();
+        PhotonNetwork.ConnectUsingSettings();
+        Host.Step();
+        PhotonNetwork.JoinOrCreateRoom("Buurt", new RoomOptions(), TypedLobby.Default);
+        Host.Step();
+        Assert.True(PhotonNetwork.InRoom);
+
+        city.Place("Tussenwoning", 0, 0);
+
+        Assert.Single(city.ActiveInventory.Container);
     }
 }
