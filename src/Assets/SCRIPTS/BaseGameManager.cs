@@ -120,9 +120,8 @@ public class BaseGameManager : MonoBehaviour
         if (loaded.inventory?.container != null)
         {
             inventoryObject.Container.AddRange(loaded.inventory.container);
-            updateObjectData.lastGivenID = inventoryObject.Container.Max(c => c.ID);
+            updateObjectData.lastGivenID = inventoryObject.Container.Max(c => (int?)c.ID) ?? 0;
         }
-        updateObjectData.lastGivenID = inventoryObject.Container.Max(c => c.ID);
 
         foreach(InventorySlot slot in (inventoryObject.Container))
         {
@@ -141,7 +140,6 @@ public class BaseGameManager : MonoBehaviour
         easyGridBuilderPro.TriggerGridLoad(gridJson);
         yield return null;
         yield return null;
-        PlacedObjectRegistry.Instance?.UnregisterID(updateObjectData.lastGivenID);
 
         SetLoadProgress(85, "Objecten bijwerken...");
         foreach (InventorySlot slot in inventoryObject.Container)
@@ -184,7 +182,7 @@ public class BaseGameManager : MonoBehaviour
         labelsActive = !labelsActive;
         foreach (GameObject objCanvas in GameObject.FindGameObjectsWithTag("ObjectCanvas"))
         {
-            if (objCanvas.transform.GetChild(0).gameObject.GetComponentInChildren<TextMeshProUGUI>().text != "")
+            if (objCanvas.transform.GetChild(0).gameObject.GetComponentInChildren<TextMeshProUGUI>(true).text != "")
             {
                 objCanvas.transform.GetChild(0).gameObject.SetActive(labelsActive);
             }
