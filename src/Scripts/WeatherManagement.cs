@@ -137,7 +137,6 @@ public class WeatherManagement : MonoBehaviour
         autumnLeaves.SetActive(false);
         snow.SetActive(false);
         butterflies.SetActive(false);
-        fireflies.SetActive(false);
         rain.SetActive(false);
         weatherIcon.GetComponent<Image>().enabled = true;
 
@@ -266,7 +265,7 @@ public class WeatherManagement : MonoBehaviour
     {
         int counter = 1;
         int maxCounter = 0;
-        bool temp = false;
+        bool temp = !trueOrFalse;
 
         foreach (bool number in list)
         {
@@ -286,6 +285,10 @@ public class WeatherManagement : MonoBehaviour
 
             // Set new temp
             temp = number;
+        }
+        if (maxCounter < counter)
+        {
+            maxCounter = counter;
         }
 
         return maxCounter;

@@ -50,7 +50,7 @@ public class TimeManagement : MonoBehaviour
 
     [NonSerialized]
     public IntEvent hourChangeEvent;
-    public int currentHour { get { return _currentHour; } set { _currentHour = value; if (currentHour == 1) { nthDay += 1; gameMonth++; if (gameMonth == 13) { gameMonth = 1; } } if (dataManager.gameLoaded) { sunPosition.UpdatingSky(gameMonth, currentHour); UI_UpdateDashboard.UpdateTimeAndDay(nthDay, currentHour, currentSeason); } } }
+    public int currentHour { get { return _currentHour; } set { int previousHour = _currentHour; _currentHour = value; if (currentHour == 1 && previousHour != 1) { nthDay += 1; gameMonth++; if (gameMonth == 13) { gameMonth = 1; } } if (dataManager.gameLoaded) { sunPosition.UpdatingSky(gameMonth, currentHour); UI_UpdateDashboard.UpdateTimeAndDay(nthDay, currentHour, currentSeason); } } }
     private int _currentHour;
 
     public int currentDay { get { return _currentDay; } set { _currentDay = value; } }
