@@ -38,6 +38,14 @@ public class WorldTests : GameTest
         return dash;
     }
 
+    static DayNightVolumeSwitcher Switcher(GameObject go, out Volume volume, UniversalRenderPipelineAsset urp = null)
+    {
+        var look = go.AddComponent<DayNightVolumeSwitcher>();
+        volume = Make<Volume>("Global Volume");
+        Wire(look, "volume", volume); Wire(look, "urpAsset", urp ?? ScriptableObject.CreateInstance<UniversalRenderPipelineAsset>());
+        return look;
+    }
+
     /// <summary>The scene objects the clock, sun and weather join: DataManager + TimeManagement, sky, weather, clouds, audio.</summary>
     internal static City Build(int rainyDays = 0, int sunPercent = 100)
     {
@@ -60,9 +68,8 @@ public class WorldTests : GameTest
         c.clouds = clouds.AddComponent<CloudDecalPanner>();
         Wire(c.clouds, "decalGraphMat", new Material(Shader.Find("DecalGraph")));
         c.sky = Off("Sky");
-        c.sun = c.sky.AddComponent<SunPosition>(); c.look = c.sky.AddComponent<DayNightVolumeSwitcher>();
-        c.volume = Make<Volume>("Global Volume");
-        Wire(c.look, "volume", c.volume); Wire(c.look, "urpAsset", ScriptableObject.CreateInstance<UniversalRenderPipelineAsset>());
+        c.sun = c.sky.AddComponent<SunPosition>();
+        c.look = Switcher(c.sky, out c.volume);
         Wire(c.look, "nightSkybox", new Material(Shader.Find("Skybox")) { name = "NightSky" });
         Wire(c.look, "mainDirectionalLight", c.sunObj.GetComponent<Light>());
         GameObject dm = Off("DataManager");
@@ -213,5 +220,126 @@ public class WorldTests : GameTest
         Assert.Equal(-15f, c.volume.profile.components.OfType<WhiteBalance>().Single().temperature.value, 3);
         Assert.Equal("NightSky", RenderSettings.skybox.name);
         Assert.Equal((0.5f, 0.2f), (RenderSettings.ambientIntensity, c.sunObj.GetComponent<Light>().intensity));
+    }
+
+    [Theory]
+    [InlineData(1f / 30f, 1, false, 0.35f)]
+    [InlineData(1f / 60f, 2, true, 0.35f)]
+    [InlineData(1f / 100f, 4, true, 0.6f)]
+    public void Performance_preset_follows_the_frame_rate_measured_after_1_second(float frameTime, int msaa, bool bloomOn, float bloom)
+    {
+        var urp = ScriptableObject.CreateInstance<UniversalRenderPipelineAsset>();
+        GameObject sky = Off("Sky");
+        Switcher(sky, out Volume volume, urp);
+        sky.SetActive(true);
+        Host.Run(1f + 122 * frameTime, frameTime);
+        Bloom b = volume.profile.components.OfType<Bloom>().Single();
+        Assert.Equal((msaa, bloomOn, bloom), (urp.msaaSampleCount, b.active, b.intensity.value));
+        Assert.Equal(0, QualitySettings.vSyncCount);
+    }
+
+    [Fact]
+    public void Vignette_event_peaks_holds_and_returns_and_the_tension_loops_until_stopped()
+    {
+        GameObject sky = Off("Sky");
+        var look = Switcher(sky, out Volume volume);
+        sky.SetActive(true);
+        Vignette vig = volume.profile.components.OfType<Vignette>().Single();
+        look.TriggerVignetteEvent(DayNightVolumeSwitcher.VignetteEventType.MissionAccomplished);
+        Host.Run(0.4f, 0.05f);
+        Assert.Equal(0.18f + 0.38f, vig.intensity.value, 3);
+        Host.Run(2f, 0.05f);
+        Assert.Equal((0.18f, Color.black), (vig.intensity.value, vig.color.value));
+
+        look.TriggerVignetteEvent(DayNightVolumeSwitcher.VignetteEventType.FinalMissionTension);
+        Host.Run(1f, 0.05f);
+        Assert.Equal(0.68f, vig.intensity.value, 3);
+        Host.Run(2f, 0.05f);
+        Assert.Equal(0.18f, vig.intensity.value, 3);
+        Host.Run(2.9f, 0.05f);                       // the next pulse after 2.5 s
+        Assert.Equal(0.68f, vig.intensity.value, 3);
+        look.StopVignetteEvent();
+        Host.Run(10f, 0.05f);
+        Assert.Equal(0.17f, vig.intensity.value, 3);
+    }
+
+    [Fact]
+    public void Clouds_pan_in_unscaled_time_and_are_stronger_at_night()
+    {
+        GameObject go = Off("Clouds");
+        var clouds = go.AddComponent<CloudDecalPanner>();
+        Wire(clouds, "decalGraphMat", new Material(Shader.Find("DecalGraph")));
+        go.SetActive(true);
+        Time.timeScale = 0f;
+        Host.Run(2f, 0.1f);
+        Material m = go.GetComponent<DecalProjector>().material;
+        Assert.Equal((new Vector4(0.2f, 0.2f, 0, 0), 1.5f), (m.GetVector("_Tiling"), m.GetFloat("_Strength")));
+        Assert.Equal((0.01f, 0.003f), ((float)Math.Round(m.GetVector("_Offset").x, 4), (float)Math.Round(m.GetVector("_Offset").y, 4)));
+        clouds.isNight = true;
+        Host.Step();
+        Assert.Equal(2.5f, m.GetFloat("_Strength"));
+    }
+
+    [Fact]
+    public void Sun_position_check_shows_the_hour_and_redraws_the_sky_for_the_chosen_season_and_side()
+    {
+        City c = Build();
+        c.data.enabled = false;                        // this test scene has no running clock
+        GameObject go = Off("SunPositionCheck");
+        var check = go.AddComponent<SunPositionCheck>();
+        TMP_Dropdown Dropdown(string name) { var d = Make<TMP_Dropdown>(name); d.AddOptions(new System.Collections.Generic.List<string> { "a", "b", "c", "d" }); return d; }
+        TMP_Dropdown side = Dropdown("Position"), season = Dropdown("Season");
+        var label = Make<TextMeshProUGUI>("Time");
+        var parent = new GameObject("SunParent");
+        foreach (var (f, v) in new (string, object)[] { ("sun", c.sun), ("sunParent", parent), ("positionDropdown", side), ("seasonDropdown", season), ("timeValueDisplay", label) })
+            Wire(check, f, v);
+        go.SetActive(true);
+        Host.Step();
+        Assert.Equal("14:00", label.text);
+
+        check.AddHour();
+        Assert.Equal("15:00", label.text);
+        season.Choose(1);
+        Host.Run(5.1f, 0.05f);
+        Assert.Equal((6, 15), (c.sun.gameTime.Month, c.sun.gameTime.Hour));
+        SunFollowsTheDate(c);
+        side.Choose(1);
+        Assert.Equal(90f, parent.transform.eulerAngles.y, 3);
+        check.ReduceHour();
+        Assert.Equal("14:00", label.text);
+        Assert.Equal(14, c.sun.gameTime.Hour);
+    }
+
+    [Fact]
+    public void Failed_tryout_sets_the_sky_at_startup_and_switches_with_hysteresis_each_second()
+    {
+        City c = Build();
+        c.data.enabled = false;
+        var f = c.sky.AddComponent<SunPosition_failedtryout>();
+        foreach (var (field, v) in new (string, object)[] { ("cam", c.cam), ("sunObject", c.sunObj), ("moonLightObject", c.moon), ("dataManager", c.data), ("weatherManagement", c.weather), ("cloudDecalPanner", c.clouds) })
+            Wire(f, field, v);
+        Host.Step();
+        f.UpdatingSkyAtStartup(6, 13);
+        Assert.True(f.isDay && c.sunObj.activeSelf && !c.moon.activeSelf && !c.clouds.isNight);
+        Assert.Equal(0.05f, c.Vignette, 3);
+
+        // an hour with the sun between -2 and 2 degrees keeps whichever state came before it
+        int year = DateTime.Now.Year;
+        var dusk = (from m in Enumerable.Range(1, 12) from h in Enumerable.Range(0, 24)
+                    let alt = f.CalculateSunPosition(new DateTime(year, m, 1, h, 0, 0), 52.2, 4.5).x
+                    where Mathf.Abs(alt) < 1.5f select (m, h)).First();
+        f.UpdatingSky(dusk.m, dusk.h);
+        Host.Run(1.1f, 0.05f);
+        Assert.True(f.isDay);
+        f.UpdatingSky(6, 23);
+        Host.Run(2.1f, 0.05f);
+        Assert.True(!f.isDay && !c.sunObj.activeSelf && c.moon.activeSelf && c.clouds.isNight);
+        Assert.Equal(0.18f, c.Vignette, 3);
+        f.UpdatingSky(dusk.m, dusk.h);
+        Host.Run(1.1f, 0.05f);
+        Assert.False(f.isDay);
+        f.UpdatingSky(6, 13);
+        Host.Run(1.1f, 0.05f);
+        Assert.True(f.isDay && c.sunObj.activeSelf);
     }
 }
