@@ -294,7 +294,7 @@ public class BuildingRoadRingManager : MonoBehaviour
         if (mask == 4) { prefab = deadEndPrefab; rotationY = 0f; return; }
         if (mask == 8) { prefab = deadEndPrefab; rotationY = 90f; return; }
 
-        if (mask == 5 || mask == 10) { prefab = ChooseStraightPrefab(); rotationY = 0f; return; }
+        if (mask == 5 || mask == 10) { prefab = ChooseStraightPrefab(); rotationY = mask == 5 ? 0f : 90f; return; }
 
         if (mask == 3) { prefab = curvePrefab; rotationY = 0f + curveRotationOffsetY; return; }
         if (mask == 6) { prefab = curvePrefab; rotationY = 90f + curveRotationOffsetY; return; }

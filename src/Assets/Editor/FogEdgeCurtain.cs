@@ -68,9 +68,9 @@ public class FogEdgeCurtain : MonoBehaviour
 
         // East / west walls run along Z at the terrain's X edges; same logic.
         PositionCurtain(east,  new Vector3(maxX + outwardMargin, (yBottom + yTop) * 0.5f,
-            (minZ + maxZ) * 0.5f), maxZ - minZ + inwardOverlap * 2f, yTop - yBottom, Vector3.left, true);
+            (minZ + maxZ) * 0.5f), maxZ - minZ + inwardOverlap * 2f, yTop - yBottom, Vector3.left);
         PositionCurtain(west,  new Vector3(minX - outwardMargin, (yBottom + yTop) * 0.5f,
-            (minZ + maxZ) * 0.5f), maxZ - minZ + inwardOverlap * 2f, yTop - yBottom, Vector3.right, true);
+            (minZ + maxZ) * 0.5f), maxZ - minZ + inwardOverlap * 2f, yTop - yBottom, Vector3.right);
     }
 
     Transform MakeCurtain(string name)

@@ -21,7 +21,7 @@ public class InitializeGrid : MonoBehaviour
             Destroy(child.gameObject);
         }
 
-        placedTile = Resources.Load<GameObject>("Prefabs\\HexDefault");
+        placedTile = Resources.Load<GameObject>("Prefabs/HexDefault");
 
 
         float tileWidth = placedTile.GetComponent<MeshRenderer>().bounds.size.x + tileGap;
