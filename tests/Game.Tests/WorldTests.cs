@@ -86,8 +86,8 @@ public class WorldTests : GameTest
         return c;
     }
 
-    static void SunFollowsTheDate(City c) => Assert.True(Quaternion.Angle(c.sunObj.transform.localRotation,
-        Quaternion.Euler(c.sun.CalculateSunPosition(c.sun.gameTime, 52.2, 4.5))) < 0.5f);
+    static bool SunAtDate(City c) => Quaternion.Angle(c.sunObj.transform.localRotation,
+        Quaternion.Euler(c.sun.CalculateSunPosition(c.sun.gameTime, 52.2, 4.5))) < 0.5f;
 
     [Fact]
     public void Clock_starts_on_1_April_at_5_and_counts_a_game_hour_per_10_seconds_and_a_day_once()
@@ -115,15 +115,15 @@ public class WorldTests : GameTest
     {
         City c = Build(rainyDays: 0, sunPercent: 100);
         Host.Run(1.1f, 0.05f);
-        c.time.startTime -= TimeSpan.FromSeconds(75);      // 13:00
-        Host.Run(11f, 0.05f);
-        SunFollowsTheDate(c);
-        Assert.True(c.sun.isDay && c.sunObj.activeSelf && !c.moon.activeSelf && !c.clouds.isNight);
+        c.time.startTime -= TimeSpan.FromSeconds(75);      // 13:00; each 5 s tick eases the sun over 5 s
+        Assert.True(Host.RunUntil(() => SunAtDate(c) && c.sun.isDay, 20f, 0.05f));
+        Assert.True(c.sunObj.activeSelf && !c.moon.activeSelf && !c.clouds.isNight);
         Assert.Equal("sunny", c.icon.sprite.name);
         Assert.Equal(new Color(0.92f, 0.95f, 0.81f), c.cam.backgroundColor);
 
         c.time.startTime -= TimeSpan.FromSeconds(90);      // 22:00
-        Host.Run(13f, 0.05f);
+        Assert.True(Host.RunUntil(() => SunAtDate(c) && !c.sun.isDay, 20f, 0.05f));
+        Host.Run(2.1f, 0.05f);                              // the 2 s blend to the night look
         Assert.True(!c.sun.isDay && !c.sunObj.activeSelf && c.moon.activeSelf && c.clouds.isNight);
         Assert.Equal(new Color(0.44f, 0.45f, 0.39f), c.cam.backgroundColor);
         Assert.Equal("nightMoon", c.icon.sprite.name);
@@ -302,7 +302,7 @@ public class WorldTests : GameTest
         season.Choose(1);
         Host.Run(5.1f, 0.05f);
         Assert.Equal((6, 15), (c.sun.gameTime.Month, c.sun.gameTime.Hour));
-        SunFollowsTheDate(c);
+        Assert.True(SunAtDate(c));
         side.Choose(1);
         Assert.Equal(90f, parent.transform.eulerAngles.y, 3);
         check.ReduceHour();
