@@ -99,6 +99,7 @@ public class DataManager : MonoBehaviour
             _gameLoaded = value;
             if (gameLoaded)
             {
+                timeManagement.startTime = System.DateTime.Now;
                 timeManagement.SetTimeAtStartup();
                 timeManagement.StartTimeManager();
             }

@@ -97,6 +97,7 @@ public class WorldTests : GameTest
         Assert.Equal("5:00", c.hour.text);
         Assert.Equal((4, 1), (c.time.currentMonth, c.time.currentSeason));
         int day = c.time.nthDay, month = Read<int>(c.sun, "month");
+        Assert.Equal((0, 3), (day, month));       // the start reads the new start time, not the year 1
 
         c.time.startTime -= TimeSpan.FromSeconds(10);
         Host.Run(5.1f, 0.05f);
