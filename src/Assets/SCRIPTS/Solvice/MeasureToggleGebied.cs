@@ -62,6 +62,7 @@ public class MeasureToggleGebied : MonoBehaviour
 
     public void ToggleValueChanged(bool isOn)
     {
+        this.isOn = isOn;
         if (isOn)
         {
             if (transform.name == "Maatregel_Curtailment")

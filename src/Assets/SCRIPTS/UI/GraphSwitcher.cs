@@ -18,6 +18,7 @@ public class GraphSwitcher : MonoBehaviour
     public Color hoverColor = new Color32(0, 0, 0, 40);
 
     bool isOn = true;
+    Color colorBeforeHover;
 
     void Awake()
     {
@@ -65,11 +66,13 @@ public class GraphSwitcher : MonoBehaviour
 
     public void OnHoverEnter()
     {
+        colorBeforeHover = switchButtonImage.color;
         switchButtonImage.color = hoverColor;
     }
 
     public void OnHoverExit()
     {
+        switchButtonImage.color = colorBeforeHover;
     }
 
 }

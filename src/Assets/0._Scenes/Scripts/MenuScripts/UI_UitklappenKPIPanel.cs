@@ -18,7 +18,7 @@ public class UI_UitklappenKPIPanel : MonoBehaviour
         }
         else if (isOpen)
         {
-            animator.SetBool("open", isOpen);
+            animator.SetBool("open", !isOpen);
         }
     }
     public void OpenClosePanelSpeeltuin()
@@ -30,14 +30,14 @@ public class UI_UitklappenKPIPanel : MonoBehaviour
         }
         else if (isOpen)
         {
-            animator.SetBool("openSpeeltuin", isOpen);
+            animator.SetBool("openSpeeltuin", !isOpen);
         }
     }
 
     public void OpenPanel()
     {
         bool isOpen = animator.GetBool("open");
-        if (isOpen)
+        if (!isOpen)
         {
             animator.SetBool("open", !isOpen);
         }
@@ -45,9 +45,9 @@ public class UI_UitklappenKPIPanel : MonoBehaviour
     public void ClosePanel()
     {
         bool isOpen = animator.GetBool("open");
-        if (!isOpen)
+        if (isOpen)
         {
-            animator.SetBool("open", isOpen);
+            animator.SetBool("open", !isOpen);
             print("setting");
         }
     }
