@@ -43,6 +43,7 @@ public class DropdownValueTracer : MonoBehaviour
         if (includeStackTrace)
         {
             StackTrace st = new StackTrace(true);
+            print(msg + "\n" + st);
         }
         else
         {

@@ -53,6 +53,7 @@ public class AnimatedValueText : MonoBehaviour
     private bool _hasValidNumber;
     private string _prefix;
     private string _suffix;
+    private string _targetText;
 
     private float _t;
     private float _delayT;
@@ -126,6 +127,7 @@ public class AnimatedValueText : MonoBehaviour
                         else
                             _decimalsToUse = fallbackDecimals;
 
+                        _targetText = newText;
                         BeginAnimateTo(newValue);
                     }
                 }
@@ -152,7 +154,8 @@ public class AnimatedValueText : MonoBehaviour
                 {
                     _animating = false;
                     _currentValue = _toValue;
-                    WriteValueToText(_currentValue);
+                    _tmp.text = _targetText;
+                    _lastSeenText = _targetText;
                 }
             }
         }
