@@ -128,6 +128,7 @@ namespace UnityStandIn
             Resources.ResetHostAssets();
             AudioListener.volume = 1f;
             AudioListener.pause = false;
+            AudioSource.ClipsPlayedAtPoint.Clear();
             UnityEngine.SceneManagement.SceneManager.ResetState();
             RenderSettings.ResetState();
             QualitySettings.ResetState();
