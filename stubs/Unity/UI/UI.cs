@@ -31,6 +31,7 @@ namespace UnityEngine.UI
 {
     public class UIBehaviour : MonoBehaviour { }
 
+    [RequireComponent(typeof(RectTransform))]   // as in Unity: a graphic's object gets a RectTransform
     public class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;

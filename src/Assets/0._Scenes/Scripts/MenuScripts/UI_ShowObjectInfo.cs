@@ -101,7 +101,7 @@ public class UI_ShowObjectInfo : MonoBehaviour
                 objectTitle.text = activeInventory.Container[i].givenObjectName;
                 objectDescription.text = activeInventory.Container[i].beschrijving;
 
-                financeKPI.GetComponentsInChildren<TextMeshProUGUI>()[1].text = "€ " + activeInventory.Container[i].totaleInvestering.ToString("N0", culture);
+                financeKPI.GetComponentsInChildren<TextMeshProUGUI>(true)[1].text = "€ " + activeInventory.Container[i].totaleInvestering.ToString("N0", culture);
 
                 verbruikKPI.GetComponentInChildren<TextMeshProUGUI>().text = activeInventory.Container[i].jaarlijkseVerbruikTotaal.ToString("N0", culture) + " kWh";
                 opwekKPI.GetComponentInChildren<TextMeshProUGUI>().text = activeInventory.Container[i].jaarlijkseOpwekTotaal.ToString("N0", culture) + " kWh";

@@ -36,7 +36,7 @@ public class GameFlowManager : MonoBehaviour
     [SerializeField] private UI_BuurtbatterijSlider ui_BuurtbatterijSlider;
 
     [Header("Mission progress")]
-    public int[] missionsCompleted = new int[8];
+    public int[] missionsCompleted = new int[7];
     private string[] missionDescriptions = new string[7];
     private int[] gamePointsPerRound = new int[] {7,10,10,5,15,5,40};
     private int pendingMissionId;

@@ -1,0 +1,167 @@
+using System.Reflection;
+using Ricimi;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.UI;
+using UnityStandIn;
+
+/// <summary>
+/// The city scene with the mission parts the game flow drives: the welcome panel's start button, the advisor's voice,
+/// the quiz popup, the countdown with its event and closing windows, the cinematic tour (toggle, cameras, bars, title)
+/// and the resident feedback (bubble prefab, feedback window). PlayerPrefs gameModeActive is written first, as the
+/// start menu does. The parts are built inactive, wired, then activated.
+/// </summary>
+public sealed class MissionScene
+{
+    public readonly CityScene City;
+    public readonly GameFlowManager Flow;
+    public readonly AdvisorSpeaking Advisor;
+    public readonly QuizManager Quiz;
+    public readonly CountdownTimer Countdown;
+    public readonly CinematicTourManager Tour;
+    public readonly NeighborhoodFeedback Feedback;
+    public readonly GameObject Welcome, MessageBox, FeedbackWindow, OutsideButton, CompletedWindow, MissionWindow, MissionList;
+    public readonly Button WelcomeStart, EventStart;
+    public readonly Toggle TourToggle;
+    public readonly AudioSource MissionSound, CinemaTrack, Voice;
+    public readonly Camera CinemaCam;
+
+    public MissionScene(bool missions = true)
+    {
+        PlayerPrefs.SetInt("gameModeActive", missions ? 1 : 0);
+        City = new CityScene();
+        Flow = City.GameFlow;
+        Welcome = Get<GameObject>(Flow, "welcomePanel");
+        OutsideButton = Get<GameObject>(Flow, "continueButton_outside");
+        CompletedWindow = Get<GameObject>(Flow, "missionCompletedWindow");
+        MissionWindow = Get<GameObject>(Flow, "missionWindow");
+        MissionList = Get<GameObject>(Flow, "missionList");
+        Advisor = Get<AdvisorSpeaking>(Flow, "advisorSpeaking");
+
+        GameObject parts = new GameObject("MissionParts");
+        parts.SetActive(false);
+        parts.transform.SetParent(City.Root.transform, false);
+
+        // welcome panel start button; the advisor's voice; the audio manager's mission and cinema sources
+        WelcomeStart = Child<Button>(Welcome, "StartButton");
+        WelcomeStart.onClick.AddListener(() => Welcome.SetActive(false));
+        WelcomeStart.onClick.AddListener(City.BaseGame.StartGame);
+        Advisor.emotionAudioSource = Voice = Advisor.gameObject.AddComponent<AudioSource>();
+        Set(Flow, "mayorSprite", Resources.Load<Sprite>("Textures/GUI/StarEyes"));
+        foreach (string clip in new[] { "advisor_geirriteerd", "advisor_lachend", "advisor_schraaptkeel", "advisor_verrast", "advisor_verrast2" })
+            Set(City.Audio, clip, new AudioClip { name = clip });
+        Set(City.Audio, "missionAchieved", MissionSound = Child<AudioSource>(City.Audio.gameObject, "MissionAchieved"));
+        Set(City.Audio, "vogelvlucht", CinemaTrack = Child<AudioSource>(City.Audio.gameObject, "Vogelvlucht"));
+        Child<Button>(Get<GameObject>(Flow, "bewonersWindow"), "CloseButton");
+
+        // quiz: popup with four answer buttons; the other texts and parts as leaves
+        Quiz = Child<QuizManager>(parts, "QuizManager");
+        Quiz.panelRoot = Child<Popup>(Quiz.gameObject, "QuizPopup").gameObject;
+        for (int i = 0; i < 4; i++)
+        {
+            Quiz.answerButtons[i] = Child<Button>(Quiz.panelRoot, "Answer" + i);
+            Quiz.answerTMPs[i] = Child<TextMeshProUGUI>(Quiz.answerButtons[i].gameObject, "Text");
+        }
+
+        // countdown, event message box (third text is the message) and closing window
+        Countdown = Child<CountdownTimer>(parts, "CountdownTimer");
+        Countdown.gameObject.AddComponent<AudioSource>();
+        MessageBox = Countdown.messageBox = Child<Popup>(parts, "MessageBox").gameObject;
+        MessageBox.AddComponent<AudioSource>();
+        for (int i = 0; i < 3; i++) Child<TextMeshProUGUI>(MessageBox, "Text" + i);
+        Set(Countdown, "gameflow", Flow);
+
+        // cinematic tour: its camera, UI group, title, bars, volume and the tour toggle (two images: off, on)
+        Tour = Child<CinematicTourManager>(parts, "CinematicTour");
+        Tour.mainCam = City.Camera;
+        Tour.cinematicCam = CinemaCam = Child<Camera>(parts, "CinematicCamera");
+        Tour.uiRoot = Child<CanvasGroup>(parts, "UIRoot");
+        Tour.cityTitleGroup = Child<CanvasGroup>(parts, "CityTitle");
+        Tour.cityTitle = Child<TextMeshProUGUI>(Tour.cityTitleGroup.gameObject, "Title");
+        Tour.cityTitleGroup.alpha = 0f;
+        Tour.topBar = Child<RectTransform>(parts, "TopBar");
+        Tour.bottomBar = Child<RectTransform>(parts, "BottomBar");
+        Tour.topBar.sizeDelta = Tour.bottomBar.sizeDelta = Vector2.zero;
+        Tour.cinematicVolumeGO = Child<Volume>(parts, "CinematicVolume").gameObject;
+        Tour.cinematicVolumeGO.SetActive(false);
+        Set(Tour, "buildButton", City.BuildButton.gameObject);
+        TourToggle = Child<Toggle>(parts, "TourToggle");
+        Child<Image>(TourToggle.gameObject, "Off");
+        Child<Image>(TourToggle.gameObject, "On").enabled = false;
+        TourToggle.onValueChanged.AddListener(_ => Tour.ToggleStartStopCinematic());
+        Set(Tour, "toggle", TourToggle);
+
+        // residents: bubble prefab (canvas, button, icon) and feedback window
+        Feedback = Child<NeighborhoodFeedback>(parts, "NeighborhoodFeedback");
+        GameObject bubble = new GameObject("ThoughtBubble");
+        bubble.AddComponent<RectTransform>();
+        bubble.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+        bubble.AddComponent<Button>();
+        Child<Image>(bubble, "Icon");
+        Feedback.thoughtBubblePrefab = Host.MakePrefab(bubble);
+        FeedbackWindow = Feedback.feedbackWindow = Child<Popup>(parts, "FeedbackWindow").gameObject;
+        Child<TextMeshProUGUI>(FeedbackWindow, "Title");
+        Child<TextMeshProUGUI>(FeedbackWindow, "Description");
+        Child<Button>(FeedbackWindow, "CloseButton");
+        Set(Feedback, "cineManager", Tour);
+        Set(Feedback, "activeInventory", City.ActiveInventory);
+        Set(Feedback, "dataManager", City.DataManager);
+        Set(Feedback, "gameFlowManager", Flow);
+
+        foreach (Component c in new Component[] { Quiz, Countdown, Tour }) Leaves.Invoke(null, new object[] { c });
+        EventStart = Get<Button>(Countdown, "startButton");
+        Set(Flow, "quizManager", Quiz);
+        Set(Flow, "countdownTimer", Countdown);
+        Set(Flow, "cinematicTourManager", Tour);
+        Set(Flow, "neighborhoodFeedback", Feedback);
+        // closed as the scene holds them: popups, the outside button, onboarding panels (the message box once the countdown read its text)
+        foreach (GameObject closed in new[] { MissionWindow, CompletedWindow, OutsideButton, FeedbackWindow, Countdown.closingWindow })
+            closed.SetActive(false);
+        foreach (FieldInfo f in typeof(GameFlowManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            if (f.Name.StartsWith("onboardingUitleg")) ((GameObject)f.GetValue(Flow)).SetActive(false);
+        parts.SetActive(true);
+        Host.Step();
+        MessageBox.SetActive(false);
+    }
+
+    /// <summary>A left click somewhere on the screen (the advisor reads the mouse button).</summary>
+    public static void ClickScreen()
+    {
+        Input.mousePosition = new Vector3(-5000, -5000, 0);
+        Input.Press(KeyCode.Mouse0);
+        Host.Step();
+        Input.Release(KeyCode.Mouse0);
+        Host.Step();
+    }
+
+    /// <summary>Clicks until the advisor's dialogue box closes (each line: one click completes it, the next advances).</summary>
+    public void ClickThroughDialogue()
+    {
+        for (int i = 0; i < 40 && Advisor.dialogueBox.activeSelf; i++) ClickScreen();
+    }
+
+    public Button Row(int mission) => MissionList.transform.GetChild(mission - 1).GetComponent<Button>();
+    public string Text(Component owner, string field) => Get<TMP_Text>(owner, field).text;
+
+    static readonly MethodInfo Leaves = typeof(CityScene).GetMethod("FillLeaves", BindingFlags.Static | BindingFlags.NonPublic);
+
+    public static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
+    public static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
+    static FieldInfo Field(object target, string name)
+    {
+        for (System.Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) return f;
+        }
+        throw new System.MissingFieldException(target.GetType().Name, name);
+    }
+
+    static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
+    }
+}
