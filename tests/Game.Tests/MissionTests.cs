@@ -172,4 +172,248 @@ public class MissionTests : GameTest
         Assert.Equal(Focus, s.Row(2).GetComponent<Image>().color);
         Assert.Empty(CityScene.Errors());
     }
+
+    [Fact]
+    public void Each_grid_offers_just_the_unlocked_buildables_and_a_placed_energiehuis_leaves_the_list_until_removed()
+    {
+        var s = new MissionScene();
+        s.Flow.missionsCompleted = new[] { 1, 1, 1, 1, 1, 0, 0 };
+
+        s.Flow.UpdateUnlockables();
+        Assert.Equal(CityScene.TypeNames, Buildable(s.City));
+        ObjectStats energiehuis = s.City.Place("Energiehuis", 0, 0);
+        Assert.DoesNotContain("Energiehuis", Buildable(s.City));
+        s.City.Click(energiehuis);
+        s.City.RemoveButton.onClick.Invoke();
+        Assert.Contains("Energiehuis", Buildable(s.City));
+
+        // the unlock script (no caller in src) rebuilds every grid's list, a second grid's too
+        s.Flow.missionsCompleted = new[] { 1, 1, 1, 0, 0, 0, 0 };
+        s.Flow.UpdateUnlockablesOnStart();
+        s.Flow.UpdateUnlockables();
+        var second = new GameObject("Grid2").AddComponent<SoulGames.EasyGridBuilderPro.EasyGridBuilderPro>();
+        second.buildableGridObjectTypeSOList.AddRange(s.City.Types.Values);
+        var unlocks = new GameObject("Unlocks").AddComponent<SimpleBuildableUnlocks>();
+        unlocks.gameFlow = s.Flow;
+        unlocks.entries = MissionScene.Get<System.Collections.Generic.List<GameFlowManager.BuildableMapEntry>>(s.Flow, "buildableMap")
+            .Select(e => new SimpleBuildableUnlocks.Entry { so = e.so, key = e.key }).ToList();
+        s.City.Grid.buildableGridObjectTypeSOList.Clear();
+
+        unlocks.ApplyEverywhere();
+
+        string[] expected = { "Tussenwoning", "TweeOnderEenKap", "Vrijstaand", "AppartementenComplex", "Buurtbatterij" };
+        Assert.Equal(expected, Buildable(s.City));
+        Assert.Equal(expected, second.buildableGridObjectTypeSOList.Select(t => t.name));
+        Assert.Empty(CityScene.Errors());
+    }
+
+    [Fact]
+    public void A_quiz_counts_down_blinks_at_five_seconds_and_a_right_answer_adds_ten_points_then_continue_leads_on()
+    {
+        var s = new MissionScene();
+        QuizManager q = s.Quiz;
+
+        s.Flow.TriggerQuiz(1);
+
+        Assert.True(q.panelRoot.activeSelf && q.questionsRoot.activeSelf);
+        Assert.StartsWith("Welk probleem zie je", q.questionTMP.text);
+        Assert.Equal("C  Het net kan er door overbelast raken (netcongestie)", q.answerTMPs[2].text);
+        Assert.Equal("60", q.countdownTMP.text);
+        Host.Run(54.5f, 0.25f);
+        Assert.Equal("6", q.countdownTMP.text);
+        Assert.Equal(q.normalBGColor, q.backgroundImage.color);
+        Host.Run(0.5f, 0.25f);
+        Assert.Equal("5", q.countdownTMP.text);
+        var seen = Enumerable.Range(0, 12).Select(_ => { Host.Step(0.05f); return q.backgroundImage.color; }).Distinct().ToList();
+        Assert.Equal(new[] { q.normalBGColor, q.blinkColor }.OrderBy(c => c.r), seen.OrderBy(c => c.r));
+
+        q.answerButtons[2].onClick.Invoke();
+
+        Assert.All(q.answerButtons, b => Assert.False(b.interactable));
+        Assert.True(q.goodAnswerObject.activeSelf && !q.badAnswerObject.activeSelf && !q.questionsRoot.activeSelf);
+        Assert.StartsWith("Het juiste antwoord is C", q.goodExplanationTMP.text);
+        Assert.Equal(q.normalBGColor, q.backgroundImage.color);
+        Host.Run(1.2f);
+        Assert.Equal(0, s.Flow.gamePunten);
+        Host.Run(0.1f);
+        Assert.Equal("10", s.Text(s.City.Dashboard, "gamePunten"));
+
+        q.goodContinueButton.onClick.Invoke();
+
+        Assert.True(q.panelRoot.activeSelf);   // quiz 1 leads to quiz 2
+        Assert.StartsWith("De grilligheid van duurzame energie", q.questionTMP.text);
+        Assert.True(q.answerButtons[0].interactable && q.questionsRoot.activeSelf && !q.goodAnswerObject.activeSelf);
+        Assert.Empty(CityScene.Errors());
+    }
+
+    [Fact]
+    public void After_mission_6_the_event_window_zeroes_the_budget_and_the_seventh_row_starts_the_countdown_to_game_over()
+    {
+        PlayerPrefs.SetFloat("energyPriceThreshold2", 2.5f);
+        PlayerPrefs.SetInt("aantalSecLaatsteMissie", 30);
+        var s = new MissionScene();
+        s.Flow.missionsCompleted = new[] { 1, 1, 1, 1, 1, 0, 0 };
+        s.Flow.gamePunten = 57;   // 47 from missions 1 to 5, 10 from quizzes
+        s.Flow.ShowMissionCompletedWindow(6);
+
+        s.CompletedWindow.GetComponentsInChildren<Button>()[1].onClick.Invoke();
+
+        Host.Run(5.9f);
+        Assert.False(s.MessageBox.activeSelf);
+        Host.Run(0.2f);
+        Assert.True(s.MessageBox.activeSelf && s.MessageBox.GetComponent<AudioSource>().isPlaying);
+        Assert.Contains("maximale energieprijs van €2,50 per kWh", s.MessageBox.GetComponentsInChildren<TextMeshProUGUI>()[2].text);
+        Assert.Equal((0, 0, 0), (PlayerPrefs.GetInt("bandbreedteAfnameRuntime", -1), PlayerPrefs.GetInt("bandbreedteTerugleveringRuntime", -1), s.Flow.bandbreedteAfname));
+
+        s.EventStart.onClick.Invoke();
+        MissionScene.ClickScreen();
+        Assert.StartsWith("Ok, met zo'n gekke deur", s.Advisor.dialogueText.text);
+        s.ClickThroughDialogue();
+        Assert.StartsWith("Het centrale wordt aangevallen", Rows(s)[12]);
+        s.Row(7).onClick.Invoke();
+
+        Assert.True(s.Countdown.isRunning);
+        Assert.Equal("01:30", s.Countdown.countdownText.text);   // 30 s and 6 s for each of the 10 quiz points
+        Host.Run(30f, 0.25f);
+        Assert.Equal("01:00", s.Countdown.countdownText.text);
+        Host.Run(60f, 0.25f);
+        Assert.Equal("00:00", s.Countdown.countdownText.text);
+        Assert.True(s.Countdown.closingWindow.activeSelf && !s.Countdown.isRunning);
+        Assert.Equal("GAME OVER", s.Countdown.closingWindowTitle.text);
+        Assert.Empty(CityScene.Errors());
+    }
+
+    static CinematicMarker Marker(string id, float x)
+    {
+        var m = new GameObject("Marker" + id).AddComponent<CinematicMarker>();
+        m.id = id;
+        m.transform.position = new Vector3(x, 10, 0);
+        return m;
+    }
+
+    [Fact]
+    public void The_tour_toggle_runs_the_cinematic_camera_along_its_shots_in_a_loop_and_switching_it_off_restores_the_city_view()
+    {
+        PlayerPrefs.SetString("projectNaam", "Zonnedorp");
+        var s = new MissionScene();
+        CinematicTourManager t = s.Tour;
+        Marker("A", 0); Marker("B", 10); Marker("C", 20);
+        t.tour = ScriptableObject.CreateInstance<CinematicTourAsset>();
+        t.tour.shots.Add(new CinematicTourAsset.Shot { startMarkerId = "A", endMarkerId = "B", duration = 1f });
+        t.tour.shots.Add(new CinematicTourAsset.Shot { startMarkerId = "B", endMarkerId = "C", duration = 1f });
+
+        s.TourToggle.isOn = true;
+
+        Assert.True(t.running && s.CinemaCam.enabled && !s.City.Camera.enabled);
+        Assert.False(s.City.BuildButton.gameObject.activeSelf);
+        Assert.True(s.CinemaTrack.isPlaying && t.cinematicVolumeGO.activeSelf);
+        Assert.Equal("Zonnedorp", t.cityTitle.text);
+        Assert.Equal(new Vector3(0, 10, 0), s.CinemaCam.transform.position);
+        var xs = Enumerable.Range(0, 150).Select(_ => { Host.Step(); return s.CinemaCam.transform.position.x; }).ToList();
+        int atC = xs.IndexOf(20f);
+        Assert.True(xs.IndexOf(10f) > 0 && atC > xs.IndexOf(10f) && xs.Skip(atC).Contains(0f));   // A to B, B to C, again from A
+        Assert.True(xs.Take(30).Zip(xs.Skip(1)).All(p => p.Second >= p.First));
+        Assert.Equal((1f, 0f, 80f, 1f), (t.cityTitleGroup.alpha, t.uiRoot.alpha, t.topBar.sizeDelta.y, t.cinematicVolumeGO.GetComponent<UnityEngine.Rendering.Volume>().weight));
+        Assert.True(s.TourToggle.GetComponentsInChildren<Image>()[1].enabled && !s.TourToggle.GetComponentsInChildren<Image>()[0].enabled);
+
+        s.TourToggle.isOn = false;
+        Host.Run(1f);
+
+        Assert.False(t.running || s.CinemaCam.enabled || s.CinemaTrack.isPlaying || t.cinematicVolumeGO.activeSelf);
+        Assert.True(s.City.Camera.enabled && s.City.BuildButton.gameObject.activeSelf);
+        Assert.Equal((0f, 1f, 0f, 0f), (t.cityTitleGroup.alpha, t.uiRoot.alpha, t.topBar.sizeDelta.y, t.bottomBar.sizeDelta.y));
+
+        // the mission-completed window's pause button tours; the outside button stops and reopens the window
+        s.Flow.ShowMissionCompletedWindow(1);
+        s.CompletedWindow.GetComponentsInChildren<Button>()[0].onClick.Invoke();
+        Assert.True(t.running && s.OutsideButton.activeSelf && !s.CompletedWindow.activeSelf);
+        s.OutsideButton.GetComponent<Button>().onClick.Invoke();
+        Assert.True(!t.running && !s.OutsideButton.activeSelf && s.CompletedWindow.activeSelf);
+        Assert.Empty(CityScene.Errors());
+    }
+
+    [Fact]
+    public void From_mission_3_residents_show_bubbles_over_their_homes_that_open_their_story_and_vanish_after_eight_seconds()
+    {
+        var s = new MissionScene();
+        ObjectStats[] homes = { s.City.Place("Tussenwoning", 0, 0), s.City.Place("Vrijstaand", 3, 0), s.City.Place("TweeOnderEenKap", 6, 0) };
+        s.Flow.missionsCompleted = new[] { 1, 1, 0, 0, 0, 0, 0 };
+        s.Flow.ShowMissionWindow();
+        Assert.False(s.Feedback.isActive);
+
+        s.Row(3).onClick.Invoke();
+        Random.InitState(SeedAll);
+
+        Assert.True(s.Feedback.isActive);
+        Host.Run(4.9f);
+        Assert.Empty(Bubbles());
+        Host.Run(0.6f);
+        GameObject[] bubbles = Bubbles();
+        Assert.Equal(homes.Select(h => h.transform.position + new Vector3(3, 9, -10)), bubbles.Select(b => b.transform.position));
+        Assert.Equal(new Vector3(0.1f, 0.1f, 0.1f), bubbles[0].transform.localScale);
+        Assert.Equal("StarEyes", bubbles[0].transform.Find("Icon").GetComponent<Image>().sprite.texture.name);
+
+        bubbles[1].GetComponent<Button>().onClick.Invoke();
+
+        Assert.True(s.FeedbackWindow.activeSelf);
+        Assert.Equal("Nieuw huis", s.FeedbackWindow.transform.Find("Title").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal("Oh, wat fijn om in ons nieuwe huis te wonen!", s.FeedbackWindow.transform.Find("Description").GetComponent<TextMeshProUGUI>().text);
+        Host.Run(8f);
+        Assert.Empty(Bubbles());
+        Assert.Empty(CityScene.Errors());
+    }
+
+    static GameObject[] Bubbles() => Object.FindObjectsOfType<Canvas>().Select(c => c.gameObject).Where(g => g.name.StartsWith("ThoughtBubble")).ToArray();
+
+    sealed class Water : MonoBehaviour, IPausable
+    {
+        public bool paused;
+        public void OnPauseChanged(bool paused) => this.paused = paused;
+    }
+
+    [Fact]
+    public void The_pause_button_freezes_time_sound_effects_and_measure_panels_and_a_second_press_resumes_at_the_earlier_speed()
+    {
+        var s = new MissionScene();
+        s.City.Click(s.City.Place("Tussenwoning", 0, 0));
+        var go = new GameObject("PauseManager");
+        go.SetActive(false);
+        var pm = go.AddComponent<PauseManager>();
+        var smoke = Make<ParticleSystem>("Smoke");
+        Animator blades = Make<Animator>("Blades"), menu = Make<Animator>("Menu");
+        var water = Make<Water>("Water");
+        Wire(pm, "worldParticles", new System.Collections.Generic.List<ParticleSystem> { smoke });
+        Wire(pm, "worldAnimators", new System.Collections.Generic.List<Animator> { blades });
+        Wire(pm, "uiAnimatorsUnscaled", new System.Collections.Generic.List<Animator> { menu });
+        Wire(pm, "pauseAwareScripts", new System.Collections.Generic.List<MonoBehaviour> { water });
+        go.SetActive(true);
+        var pause = Make<Button>("PauseButton");
+        pause.onClick.AddListener(pm.TogglePause);
+        smoke.Play();
+        Time.timeScale = 2f;
+        s.Flow.TriggerQuiz(1);
+        CanvasGroup measures = MissionScene.Get<GameObject>(s.City.ObjectPanel, "measures").GetComponent<CanvasGroup>();
+
+        pause.onClick.Invoke();
+        pm.PauseGame();   // a second pause keeps the earlier speed
+
+        Assert.True(PauseManager.IsPaused && AudioListener.pause && smoke.isPaused && water.paused);
+        Assert.Equal((0f, 0f, AnimatorUpdateMode.UnscaledTime), (Time.timeScale, blades.speed, menu.updateMode));
+        Assert.False(measures.interactable);
+        Host.Run(3f);
+        Assert.Equal("60", s.Quiz.countdownTMP.text);
+        System.Threading.Thread.Sleep(20);
+
+        pause.onClick.Invoke();
+
+        Assert.False(PauseManager.IsPaused || AudioListener.pause || water.paused);
+        Assert.True(smoke.isPlaying && measures.interactable);
+        Assert.Equal((2f, 1f), (Time.timeScale, blades.speed));
+        Assert.True(MissionScene.Get<System.TimeSpan>(s.City.TimeManagement, "_totalPaused").TotalMilliseconds >= 20);
+        Host.Run(0.5f);
+        Assert.Equal("59", s.Quiz.countdownTMP.text);
+        Assert.Empty(CityScene.Errors());
+    }
+
+    const int SeedAll = 62;   // the first three 1-in-5 draws hit
 }
