@@ -7,10 +7,9 @@ using UnityEngine.UI;
 using UnityStandIn;
 
 /// <summary>
-/// The city scene with the mission parts the game flow drives: the welcome panel's start button, the advisor's voice,
-/// the quiz popup, the countdown with its event and closing windows, the cinematic tour (toggle, cameras, bars, title)
-/// and the resident feedback (bubble prefab, feedback window). PlayerPrefs gameModeActive is written first, as the
-/// start menu does. The parts are built inactive, wired, then activated.
+/// The city scene (PlayerPrefs gameModeActive written first, as the start menu does) with the mission parts the game
+/// flow drives: welcome start button, the advisor's voice, quiz popup, countdown with event and closing windows,
+/// cinematic tour (toggle, camera, bars, title) and resident feedback (bubble prefab, window). Popups start closed.
 /// </summary>
 public sealed class MissionScene
 {
@@ -38,41 +37,33 @@ public sealed class MissionScene
         MissionWindow = Get<GameObject>(Flow, "missionWindow");
         MissionList = Get<GameObject>(Flow, "missionList");
         Advisor = Get<AdvisorSpeaking>(Flow, "advisorSpeaking");
-
-        GameObject parts = new GameObject("MissionParts");
+        var parts = new GameObject("MissionParts");
         parts.SetActive(false);
         parts.transform.SetParent(City.Root.transform, false);
 
-        // welcome panel start button; the advisor's voice; the audio manager's mission and cinema sources
         WelcomeStart = Child<Button>(Welcome, "StartButton");
         WelcomeStart.onClick.AddListener(() => Welcome.SetActive(false));
         WelcomeStart.onClick.AddListener(City.BaseGame.StartGame);
         Advisor.emotionAudioSource = Voice = Advisor.gameObject.AddComponent<AudioSource>();
         Set(Flow, "mayorSprite", Resources.Load<Sprite>("Textures/GUI/StarEyes"));
-        foreach (string clip in new[] { "advisor_geirriteerd", "advisor_lachend", "advisor_schraaptkeel", "advisor_verrast", "advisor_verrast2" })
-            Set(City.Audio, clip, new AudioClip { name = clip });
+        Set(City.Audio, "advisor_geirriteerd", new AudioClip { name = "advisor_geirriteerd" });
         Set(City.Audio, "missionAchieved", MissionSound = Child<AudioSource>(City.Audio.gameObject, "MissionAchieved"));
         Set(City.Audio, "vogelvlucht", CinemaTrack = Child<AudioSource>(City.Audio.gameObject, "Vogelvlucht"));
         Child<Button>(Get<GameObject>(Flow, "bewonersWindow"), "CloseButton");
 
-        // quiz: popup with four answer buttons; the other texts and parts as leaves
         Quiz = Child<QuizManager>(parts, "QuizManager");
         Quiz.panelRoot = Child<Popup>(Quiz.gameObject, "QuizPopup").gameObject;
         for (int i = 0; i < 4; i++)
-        {
-            Quiz.answerButtons[i] = Child<Button>(Quiz.panelRoot, "Answer" + i);
-            Quiz.answerTMPs[i] = Child<TextMeshProUGUI>(Quiz.answerButtons[i].gameObject, "Text");
-        }
+            Quiz.answerTMPs[i] = Child<TextMeshProUGUI>((Quiz.answerButtons[i] = Child<Button>(Quiz.panelRoot, "Answer" + i)).gameObject, "Text");
 
-        // countdown, event message box (third text is the message) and closing window
         Countdown = Child<CountdownTimer>(parts, "CountdownTimer");
         Countdown.gameObject.AddComponent<AudioSource>();
-        MessageBox = Countdown.messageBox = Child<Popup>(parts, "MessageBox").gameObject;
+        MessageBox = Countdown.messageBox = Child<Popup>(parts, "MessageBox").gameObject;   // its third text is the message
         MessageBox.AddComponent<AudioSource>();
         for (int i = 0; i < 3; i++) Child<TextMeshProUGUI>(MessageBox, "Text" + i);
         Set(Countdown, "gameflow", Flow);
+        Countdown.cameraShaker = City.Camera.gameObject.AddComponent<CameraShaker>();
 
-        // cinematic tour: its camera, UI group, title, bars, volume and the tour toggle (two images: off, on)
         Tour = Child<CinematicTourManager>(parts, "CinematicTour");
         Tour.mainCam = City.Camera;
         Tour.cinematicCam = CinemaCam = Child<Camera>(parts, "CinematicCamera");
@@ -86,46 +77,37 @@ public sealed class MissionScene
         Tour.cinematicVolumeGO = Child<Volume>(parts, "CinematicVolume").gameObject;
         Tour.cinematicVolumeGO.SetActive(false);
         Set(Tour, "buildButton", City.BuildButton.gameObject);
-        TourToggle = Child<Toggle>(parts, "TourToggle");
+        Set(Tour, "toggle", TourToggle = Child<Toggle>(parts, "TourToggle"));
         Child<Image>(TourToggle.gameObject, "Off");
         Child<Image>(TourToggle.gameObject, "On").enabled = false;
         TourToggle.onValueChanged.AddListener(_ => Tour.ToggleStartStopCinematic());
-        Set(Tour, "toggle", TourToggle);
 
-        // residents: bubble prefab (canvas, button, icon) and feedback window
         Feedback = Child<NeighborhoodFeedback>(parts, "NeighborhoodFeedback");
-        GameObject bubble = new GameObject("ThoughtBubble");
-        bubble.AddComponent<RectTransform>();
-        bubble.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
-        bubble.AddComponent<Button>();
+        var bubble = new GameObject("ThoughtBubble", typeof(RectTransform), typeof(Canvas), typeof(Button));
+        bubble.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
         Child<Image>(bubble, "Icon");
         Feedback.thoughtBubblePrefab = Host.MakePrefab(bubble);
         FeedbackWindow = Feedback.feedbackWindow = Child<Popup>(parts, "FeedbackWindow").gameObject;
         Child<TextMeshProUGUI>(FeedbackWindow, "Title");
         Child<TextMeshProUGUI>(FeedbackWindow, "Description");
         Child<Button>(FeedbackWindow, "CloseButton");
-        Set(Feedback, "cineManager", Tour);
-        Set(Feedback, "activeInventory", City.ActiveInventory);
-        Set(Feedback, "dataManager", City.DataManager);
-        Set(Feedback, "gameFlowManager", Flow);
+        foreach (var (field, value) in new (string, object)[] { ("cineManager", Tour), ("activeInventory", City.ActiveInventory), ("dataManager", City.DataManager), ("gameFlowManager", Flow) })
+            Set(Feedback, field, value);
 
         foreach (Component c in new Component[] { Quiz, Countdown, Tour }) Leaves.Invoke(null, new object[] { c });
         EventStart = Get<Button>(Countdown, "startButton");
-        Set(Flow, "quizManager", Quiz);
-        Set(Flow, "countdownTimer", Countdown);
-        Set(Flow, "cinematicTourManager", Tour);
-        Set(Flow, "neighborhoodFeedback", Feedback);
-        // closed as the scene holds them: popups, the outside button, onboarding panels (the message box once the countdown read its text)
+        foreach (var (field, value) in new (string, object)[] { ("quizManager", Quiz), ("countdownTimer", Countdown), ("cinematicTourManager", Tour), ("neighborhoodFeedback", Feedback) })
+            Set(Flow, field, value);
         foreach (GameObject closed in new[] { MissionWindow, CompletedWindow, OutsideButton, FeedbackWindow, Countdown.closingWindow })
             closed.SetActive(false);
         foreach (FieldInfo f in typeof(GameFlowManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
             if (f.Name.StartsWith("onboardingUitleg")) ((GameObject)f.GetValue(Flow)).SetActive(false);
         parts.SetActive(true);
         Host.Step();
-        MessageBox.SetActive(false);
+        MessageBox.SetActive(false);   // closed once the countdown's Start read its text
     }
 
-    /// <summary>A left click somewhere on the screen (the advisor reads the mouse button).</summary>
+    /// <summary>A left click somewhere on the screen (the advisor reads the mouse button), then a frame.</summary>
     public static void ClickScreen()
     {
         Input.mousePosition = new Vector3(-5000, -5000, 0);
@@ -135,7 +117,7 @@ public sealed class MissionScene
         Host.Step();
     }
 
-    /// <summary>Clicks until the advisor's dialogue box closes (each line: one click completes it, the next advances).</summary>
+    /// <summary>Clicks until the advisor's dialogue box closes (a click completes a line, the next advances).</summary>
     public void ClickThroughDialogue()
     {
         for (int i = 0; i < 40 && Advisor.dialogueBox.activeSelf; i++) ClickScreen();
@@ -145,19 +127,14 @@ public sealed class MissionScene
     public string Text(Component owner, string field) => Get<TMP_Text>(owner, field).text;
 
     static readonly MethodInfo Leaves = typeof(CityScene).GetMethod("FillLeaves", BindingFlags.Static | BindingFlags.NonPublic);
-
-    public static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
-    public static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
     static FieldInfo Field(object target, string name)
     {
         for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return f;
-        }
+            if (t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
         throw new System.MissingFieldException(target.GetType().Name, name);
     }
-
+    static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
+    static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
     static T Child<T>(GameObject parent, string name) where T : Component
     {
         var go = new GameObject(name);

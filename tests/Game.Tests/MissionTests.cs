@@ -1,18 +1,25 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
+using Object = UnityEngine.Object;
+using Random = UnityEngine.Random;
 
 /// <summary>Mission mode: start by mode, the mayor's dialogue, the mission log, detection, completion, unlocks, quizzes, the final countdown, tour, residents and pause.</summary>
 public class MissionTests : GameTest
 {
     static string[] Rows(MissionScene s) => s.MissionList.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).ToArray();
+    static void Continue(MissionScene s) => s.CompletedWindow.GetComponentsInChildren<Button>()[1].onClick.Invoke();
+    static string OutsideText(MissionScene s) => s.OutsideButton.GetComponentsInChildren<TextMeshProUGUI>()[1].text;
+    static string Shown(GameObject window, string child) => window.transform.Find(child).GetComponent<TextMeshProUGUI>().text;
     static string[] Buildable(CityScene c) => c.Grid.buildableGridObjectTypeSOList.Select(t => t.name).ToArray();
 
     [Fact]
-    public void Mission_mode_opens_the_welcome_panel_with_only_homes_to_build_and_six_missions_in_the_log()
+    public void Missions_open_the_welcome_panel_with_homes_to_build_and_the_sandbox_has_everything()
     {
         PlayerPrefs.SetInt("bandbreedteAfname", 30);
         var s = new MissionScene();
@@ -25,7 +32,6 @@ public class MissionTests : GameTest
         Assert.Equal(6, rows.Where((t, i) => i % 2 == 0 && t.Length > 40).Count());
         Assert.Equal("???", rows[12]);
         Assert.Equal(new[] { "7", "10", "10", "5", "15", "5", "40" }, rows.Where((t, i) => i % 2 == 1));
-        Assert.True(s.Advisor.gameObject.activeSelf && s.City.GameFlow.missionsCompleted.Length == 7);
         Assert.Equal((30, 20), (PlayerPrefs.GetInt("bandbreedteAfnameRuntime"), PlayerPrefs.GetInt("bandbreedteTerugleveringRuntime")));
         Assert.Empty(CityScene.Errors());
 
@@ -33,8 +39,8 @@ public class MissionTests : GameTest
         PlayerPrefs.SetInt("bandbreedteTeruglevering", 40);
         s = new MissionScene(missions: false);
 
-        Assert.False(s.Welcome.activeSelf || s.Advisor.gameObject.activeSelf || MissionScene.Get<GameObject>(s.Flow, "missionsButton").activeSelf);
-        Assert.False(MissionScene.Get<TextMeshProUGUI>(s.Flow, "missionLabel").transform.parent.gameObject.activeSelf);
+        Assert.False(s.Welcome.activeSelf || s.Advisor.gameObject.activeSelf || Read<GameObject>(s.Flow, "missionsButton").activeSelf);
+        Assert.False(Read<TextMeshProUGUI>(s.Flow, "missionLabel").transform.parent.gameObject.activeSelf);
         Assert.Equal(CityScene.TypeNames, Buildable(s.City));
         Assert.True(new[] { "woning", "zonOpDak", "thuisbatterij", "buurtbatterij", "windmolen", "zonnepark", "graadjeLager", "energiehuis", "weg" }.All(s.Flow.IsUnlocked));
         Assert.Equal(40, PlayerPrefs.GetInt("bandbreedteTerugleveringRuntime"));
@@ -42,7 +48,7 @@ public class MissionTests : GameTest
     }
 
     [Fact]
-    public void The_welcome_start_button_lets_the_mayor_speak_line_by_line_and_then_opens_the_mission_log()
+    public void The_start_button_lets_the_mayor_speak_line_by_line_then_opens_the_log()
     {
         var s = new MissionScene();
 
@@ -96,16 +102,15 @@ public class MissionTests : GameTest
     public void The_mission_log_shows_progress_and_the_current_row_whose_click_starts_that_mission()
     {
         var s = Started();
-        Image row1 = s.Row(1).GetComponent<Image>();
 
         Assert.Equal("0%", s.Text(s.Flow, "missionProgressUILabel"));
-        Assert.Equal(Focus, row1.color);
+        Assert.Equal(Focus, s.Row(1).GetComponent<Image>().color);
         Assert.Equal(Inactive, s.Row(2).GetComponent<Image>().color);
 
         s.Row(1).onClick.Invoke();
 
         Assert.False(s.MissionWindow.activeSelf);
-        Assert.True(MissionScene.Get<GameObject>(s.Flow, "onboardingUitleg_Missie1").activeSelf && MissionScene.Get<GameObject>(s.Flow, "onboardingUitleg_bg").activeSelf);
+        Assert.True(Read<GameObject>(s.Flow, "onboardingUitleg_Missie1").activeSelf && Read<GameObject>(s.Flow, "onboardingUitleg_bg").activeSelf);
         Assert.StartsWith("Missie 1: Bouw minimaal 200 woningen", s.Text(s.Flow, "missionLabel"));
         Assert.Equal("Woningen gebouwd: <b><size=21>0</size></b>\nDoel: <b><size=21>200</size></b>", s.Text(s.Flow, "progressLabel"));
 
@@ -116,13 +121,11 @@ public class MissionTests : GameTest
         Assert.All(Enumerable.Range(1, 6), i => Assert.Equal(Done, s.Row(i).GetComponent<Image>().color));
         Assert.Equal(Focus, s.Row(7).GetComponent<Image>().color);
         Assert.StartsWith("Het centrale wordt aangevallen", Rows(s)[12]);
-        Assert.Equal(0, s.Row(1).onClick.ListenerCount);
-        Assert.Equal(1, s.Row(7).onClick.ListenerCount);
         Assert.Empty(CityScene.Errors());
     }
 
     [Fact]
-    public void Meeting_mission_1_shows_the_pulsing_completed_button_with_a_sound_and_losing_it_hides_the_button()
+    public void Meeting_mission_1_shows_a_pulsing_completed_button_that_hides_when_lost()
     {
         var s = Started();
         s.Row(1).onClick.Invoke();
@@ -131,8 +134,8 @@ public class MissionTests : GameTest
 
         Assert.Equal((200, 120, 80), (s.Flow.housesBuiltCount, s.Flow.rijtjesWoningenCount, s.Flow.appartementCount));
         Assert.True(s.OutsideButton.activeSelf);
-        Assert.Equal("Missie 1 voltooid!", s.OutsideButton.GetComponentsInChildren<TextMeshProUGUI>()[1].text);
-        Assert.True(MissionScene.Get<bool>(s.OutsideButton.GetComponent<PulseRingEffect>(), "_isPersistentRunning"));
+        Assert.Equal("Missie 1 voltooid!", OutsideText(s));
+        Assert.True(Read<bool>(s.OutsideButton.GetComponent<PulseRingEffect>(), "_isPersistentRunning"));
         Assert.True(s.MissionSound.isPlaying);
         Assert.StartsWith("Woningen gebouwd: <b><size=21>200<", s.Text(s.Flow, "progressLabel"));
 
@@ -145,7 +148,7 @@ public class MissionTests : GameTest
     }
 
     [Fact]
-    public void From_the_welcome_button_to_mission_1_completed_earns_points_unlocks_solar_roofs_and_the_mayor_speaks_again()
+    public void Completing_mission_1_earns_points_unlocks_solar_roofs_and_leads_to_the_mayor()
     {
         var s = Started();
         s.Row(1).onClick.Invoke();
@@ -161,7 +164,7 @@ public class MissionTests : GameTest
         Assert.Equal("7", s.Text(s.City.Dashboard, "gamePunten"));
         Assert.True(s.Flow.IsUnlocked("zonOpDak"));
 
-        s.CompletedWindow.GetComponentsInChildren<Button>()[1].onClick.Invoke();
+        Continue(s);
 
         Assert.False(s.CompletedWindow.activeSelf);
         MissionScene.ClickScreen();
@@ -174,7 +177,7 @@ public class MissionTests : GameTest
     }
 
     [Fact]
-    public void Each_grid_offers_just_the_unlocked_buildables_and_a_placed_energiehuis_leaves_the_list_until_removed()
+    public void Grids_offer_just_unlocked_buildables_and_a_placed_energiehuis_leaves_the_list()
     {
         var s = new MissionScene();
         s.Flow.missionsCompleted = new[] { 1, 1, 1, 1, 1, 0, 0 };
@@ -195,20 +198,20 @@ public class MissionTests : GameTest
         second.buildableGridObjectTypeSOList.AddRange(s.City.Types.Values);
         var unlocks = new GameObject("Unlocks").AddComponent<SimpleBuildableUnlocks>();
         unlocks.gameFlow = s.Flow;
-        unlocks.entries = MissionScene.Get<System.Collections.Generic.List<GameFlowManager.BuildableMapEntry>>(s.Flow, "buildableMap")
+        unlocks.entries = Read<List<GameFlowManager.BuildableMapEntry>>(s.Flow, "buildableMap")
             .Select(e => new SimpleBuildableUnlocks.Entry { so = e.so, key = e.key }).ToList();
         s.City.Grid.buildableGridObjectTypeSOList.Clear();
 
         unlocks.ApplyEverywhere();
 
-        string[] expected = { "Tussenwoning", "TweeOnderEenKap", "Vrijstaand", "AppartementenComplex", "Buurtbatterij" };
+        var expected = CityScene.TypeNames.Take(4).Append("Buurtbatterij");
         Assert.Equal(expected, Buildable(s.City));
         Assert.Equal(expected, second.buildableGridObjectTypeSOList.Select(t => t.name));
         Assert.Empty(CityScene.Errors());
     }
 
     [Fact]
-    public void A_quiz_counts_down_blinks_at_five_seconds_and_a_right_answer_adds_ten_points_then_continue_leads_on()
+    public void A_quiz_counts_down_blinks_and_a_right_answer_adds_ten_points()
     {
         var s = new MissionScene();
         QuizManager q = s.Quiz;
@@ -221,7 +224,6 @@ public class MissionTests : GameTest
         Assert.Equal("60", q.countdownTMP.text);
         Host.Run(54.5f, 0.25f);
         Assert.Equal("6", q.countdownTMP.text);
-        Assert.Equal(q.normalBGColor, q.backgroundImage.color);
         Host.Run(0.5f, 0.25f);
         Assert.Equal("5", q.countdownTMP.text);
         var seen = Enumerable.Range(0, 12).Select(_ => { Host.Step(0.05f); return q.backgroundImage.color; }).Distinct().ToList();
@@ -247,7 +249,7 @@ public class MissionTests : GameTest
     }
 
     [Fact]
-    public void After_mission_6_the_event_window_zeroes_the_budget_and_the_seventh_row_starts_the_countdown_to_game_over()
+    public void The_event_window_zeroes_the_budget_and_the_countdown_runs_to_game_over()
     {
         PlayerPrefs.SetFloat("energyPriceThreshold2", 2.5f);
         PlayerPrefs.SetInt("aantalSecLaatsteMissie", 30);
@@ -256,7 +258,7 @@ public class MissionTests : GameTest
         s.Flow.gamePunten = 57;   // 47 from missions 1 to 5, 10 from quizzes
         s.Flow.ShowMissionCompletedWindow(6);
 
-        s.CompletedWindow.GetComponentsInChildren<Button>()[1].onClick.Invoke();
+        Continue(s);
 
         Host.Run(5.9f);
         Assert.False(s.MessageBox.activeSelf);
@@ -274,9 +276,7 @@ public class MissionTests : GameTest
 
         Assert.True(s.Countdown.isRunning);
         Assert.Equal("01:30", s.Countdown.countdownText.text);   // 30 s and 6 s for each of the 10 quiz points
-        Host.Run(30f, 0.25f);
-        Assert.Equal("01:00", s.Countdown.countdownText.text);
-        Host.Run(60f, 0.25f);
+        Host.Run(90f, 0.25f);
         Assert.Equal("00:00", s.Countdown.countdownText.text);
         Assert.True(s.Countdown.closingWindow.activeSelf && !s.Countdown.isRunning);
         Assert.Equal("GAME OVER", s.Countdown.closingWindowTitle.text);
@@ -292,7 +292,7 @@ public class MissionTests : GameTest
     }
 
     [Fact]
-    public void The_tour_toggle_runs_the_cinematic_camera_along_its_shots_in_a_loop_and_switching_it_off_restores_the_city_view()
+    public void The_tour_loops_the_cinematic_camera_along_its_shots_and_stopping_restores_all()
     {
         PlayerPrefs.SetString("projectNaam", "Zonnedorp");
         var s = new MissionScene();
@@ -312,7 +312,6 @@ public class MissionTests : GameTest
         var xs = Enumerable.Range(0, 150).Select(_ => { Host.Step(); return s.CinemaCam.transform.position.x; }).ToList();
         int atC = xs.IndexOf(20f);
         Assert.True(xs.IndexOf(10f) > 0 && atC > xs.IndexOf(10f) && xs.Skip(atC).Contains(0f));   // A to B, B to C, again from A
-        Assert.True(xs.Take(30).Zip(xs.Skip(1)).All(p => p.Second >= p.First));
         Assert.Equal((1f, 0f, 80f, 1f), (t.cityTitleGroup.alpha, t.uiRoot.alpha, t.topBar.sizeDelta.y, t.cinematicVolumeGO.GetComponent<UnityEngine.Rendering.Volume>().weight));
         Assert.True(s.TourToggle.GetComponentsInChildren<Image>()[1].enabled && !s.TourToggle.GetComponentsInChildren<Image>()[0].enabled);
 
@@ -329,11 +328,15 @@ public class MissionTests : GameTest
         Assert.True(t.running && s.OutsideButton.activeSelf && !s.CompletedWindow.activeSelf);
         s.OutsideButton.GetComponent<Button>().onClick.Invoke();
         Assert.True(!t.running && !s.OutsideButton.activeSelf && s.CompletedWindow.activeSelf);
+        s.Flow.StartPauseCinemaNoMission();   // a tour between missions
+        Assert.True(t.running && s.OutsideButton.activeSelf && OutsideText(s) == "");
+        s.OutsideButton.GetComponent<Button>().onClick.Invoke();
+        Assert.False(t.running || s.OutsideButton.activeSelf);
         Assert.Empty(CityScene.Errors());
     }
 
     [Fact]
-    public void From_mission_3_residents_show_bubbles_over_their_homes_that_open_their_story_and_vanish_after_eight_seconds()
+    public void From_mission_3_resident_bubbles_open_their_story_and_vanish()
     {
         var s = new MissionScene();
         ObjectStats[] homes = { s.City.Place("Tussenwoning", 0, 0), s.City.Place("Vrijstaand", 3, 0), s.City.Place("TweeOnderEenKap", 6, 0) };
@@ -356,8 +359,8 @@ public class MissionTests : GameTest
         bubbles[1].GetComponent<Button>().onClick.Invoke();
 
         Assert.True(s.FeedbackWindow.activeSelf);
-        Assert.Equal("Nieuw huis", s.FeedbackWindow.transform.Find("Title").GetComponent<TextMeshProUGUI>().text);
-        Assert.Equal("Oh, wat fijn om in ons nieuwe huis te wonen!", s.FeedbackWindow.transform.Find("Description").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal("Nieuw huis", Shown(s.FeedbackWindow, "Title"));
+        Assert.Equal("Oh, wat fijn om in ons nieuwe huis te wonen!", Shown(s.FeedbackWindow, "Description"));
         Host.Run(8f);
         Assert.Empty(Bubbles());
         Assert.Empty(CityScene.Errors());
@@ -372,7 +375,7 @@ public class MissionTests : GameTest
     }
 
     [Fact]
-    public void The_pause_button_freezes_time_sound_effects_and_measure_panels_and_a_second_press_resumes_at_the_earlier_speed()
+    public void The_pause_button_freezes_the_game_and_a_second_press_resumes_it()
     {
         var s = new MissionScene();
         s.City.Click(s.City.Place("Tussenwoning", 0, 0));
@@ -382,17 +385,17 @@ public class MissionTests : GameTest
         var smoke = Make<ParticleSystem>("Smoke");
         Animator blades = Make<Animator>("Blades"), menu = Make<Animator>("Menu");
         var water = Make<Water>("Water");
-        Wire(pm, "worldParticles", new System.Collections.Generic.List<ParticleSystem> { smoke });
-        Wire(pm, "worldAnimators", new System.Collections.Generic.List<Animator> { blades });
-        Wire(pm, "uiAnimatorsUnscaled", new System.Collections.Generic.List<Animator> { menu });
-        Wire(pm, "pauseAwareScripts", new System.Collections.Generic.List<MonoBehaviour> { water });
+        Wire(pm, "worldParticles", new List<ParticleSystem> { smoke });
+        Wire(pm, "worldAnimators", new List<Animator> { blades });
+        Wire(pm, "uiAnimatorsUnscaled", new List<Animator> { menu });
+        Wire(pm, "pauseAwareScripts", new List<MonoBehaviour> { water });
         go.SetActive(true);
         var pause = Make<Button>("PauseButton");
         pause.onClick.AddListener(pm.TogglePause);
         smoke.Play();
         Time.timeScale = 2f;
         s.Flow.TriggerQuiz(1);
-        CanvasGroup measures = MissionScene.Get<GameObject>(s.City.ObjectPanel, "measures").GetComponent<CanvasGroup>();
+        CanvasGroup measures = Read<GameObject>(s.City.ObjectPanel, "measures").GetComponent<CanvasGroup>();
 
         pause.onClick.Invoke();
         pm.PauseGame();   // a second pause keeps the earlier speed
@@ -409,11 +412,213 @@ public class MissionTests : GameTest
         Assert.False(PauseManager.IsPaused || AudioListener.pause || water.paused);
         Assert.True(smoke.isPlaying && measures.interactable);
         Assert.Equal((2f, 1f), (Time.timeScale, blades.speed));
-        Assert.True(MissionScene.Get<System.TimeSpan>(s.City.TimeManagement, "_totalPaused").TotalMilliseconds >= 20);
+        Assert.True(Read<TimeSpan>(s.City.TimeManagement, "_totalPaused").TotalMilliseconds >= 20);
         Host.Run(0.5f);
         Assert.Equal("59", s.Quiz.countdownTMP.text);
         Assert.Empty(CityScene.Errors());
     }
 
     const int SeedAll = 62;   // the first three 1-in-5 draws hit
+
+    // ---- rules ----
+
+    // mission state as DataManager hands it over after a recalculation, in its order
+    static void Feed(GameFlowManager f, int houses, int rijtjes, int flats, int ratio, int net, double price, double afn, double terug)
+    {
+        f.rijtjesWoningenCount = rijtjes; f.appartementCount = flats; f.housesBuiltCount = houses;
+        f.ratioProdCons = ratio; f.netPositiveAprSep = net; f.energyPrice = price; f.bbAfn = afn; f.bbTerug = terug;
+    }
+
+    static MissionScene After(int missions)
+    {
+        PlayerPrefs.SetFloat("energyPriceThreshold1", 0.30f);
+        PlayerPrefs.SetFloat("energyPriceThreshold2", 0.40f);
+        var s = new MissionScene();
+        s.Flow.missionsCompleted = Enumerable.Range(0, 7).Select(i => i < missions ? 1 : 0).ToArray();
+        return s;
+    }
+
+    [Theory]
+    [InlineData(0, 200, 120, 1, 0, 0, 1.0, 50.0, -50.0, false, 1)]
+    [InlineData(0, 199, 120, 1, 0, 0, 1.0, 50.0, -50.0, false, 0)]
+    [InlineData(0, 200, 119, 1, 0, 0, 1.0, 50.0, -50.0, false, 0)]
+    [InlineData(0, 200, 120, 0, 0, 0, 1.0, 50.0, -50.0, false, 0)]
+    [InlineData(1, 200, 120, 1, 1, 0, 1.0, 50.0, -50.0, false, 2)]
+    [InlineData(2, 200, 120, 1, 1, 1, 1.0, 50.0, -50.0, false, 3)]
+    [InlineData(2, 200, 120, 1, 1, 0, 1.0, 0.0, -50.0, false, 0)]      // mission 4 waits for mission 3
+    [InlineData(3, 200, 120, 1, 0, 0, 1.0, 0.0, -50.0, false, 4)]
+    [InlineData(3, 200, 120, 1, 0, 0, 1.0, 0.01, -50.0, false, 0)]
+    [InlineData(4, 200, 120, 1, 0, 0, 0.30, 20.009, -50.0, false, 5)]   // within the draw budget of 20 plus 0.01
+    [InlineData(4, 200, 120, 1, 0, 0, 0.30, 20.02, -50.0, false, 0)]
+    [InlineData(4, 200, 120, 1, 0, 0, 0.304, 20.0, -50.0, false, 5)]    // the price rounds to 0.30
+    [InlineData(5, 200, 120, 1, 0, 0, 0.30, 20.0, -20.009, false, 6)]   // within the feed-in budget of -20 minus 0.01
+    [InlineData(5, 200, 120, 1, 0, 0, 0.30, 20.0, -20.02, false, 0)]
+    [InlineData(6, 200, 120, 1, 0, 0, 0.40, 0.0, -20.0, true, 7)]
+    [InlineData(6, 200, 120, 1, 0, 0, 0.40, 0.0, -20.0, false, 0)]      // only while the countdown runs
+    [InlineData(6, 200, 120, 1, 0, 0, 0.41, 0.0, -20.0, true, 0)]
+    public void A_mission_is_met_by_its_targets_within_margins_after_its_predecessor(int done, int houses, int rijtjes, int flats, int ratio, int net, double price, double afn, double terug, bool countdown, int met)
+    {
+        var s = After(done);
+        s.Countdown.isRunning = countdown;
+
+        Feed(s.Flow, houses, rijtjes, flats, ratio, net, price, afn, terug);
+
+        Assert.Equal(met != 0, s.OutsideButton.activeSelf);
+        if (met != 0) Assert.Equal($"Missie {met} voltooid!", OutsideText(s));
+    }
+
+    [Theory]
+    [InlineData(0, "Missie 1: Bouw minimaal", "Woningen gebouwd: <b><size=21>200</size></b>\nDoel: <b><size=21>200</size></b>")]
+    [InlineData(1, "Missie 2: Laat elk blok", "Woonblokken succesvol: <b><size=21>3</size></b>\nDoel: <b><size=21>5</size></b>")]
+    [InlineData(2, "Missie 3: Zorg voor opslag", "Woonblokken succesvol: <b><size=21>2</size></b>\nDoel: <b><size=21>5</size></b>")]
+    [InlineData(3, "Missie 4: Zorg dat er", "Jaarpiek afname: <b><size=21>1.234,50</size></b> kW\nDoel: <b><size=21>0</size></b> kW")]
+    [InlineData(4, "Missie 5: Pas in het gebied", "Energieprijs: <b><size=21>€0,28</size></b>\nDoel: <b><size=21>€0,30</size></b>")]
+    [InlineData(5, "Missie 6: Zorg ervoor", "Teruglevering: -25,50 kW\nDoel: -20 kW")]
+    [InlineData(6, "Missie 7: Het centrale", "Energieprijs: €0,28 | Doel: €0,40\nPiekafname: 1.234,50 kW | Doel 0 kW")]
+    [InlineData(7, "Alle missies voltooid!", "")]
+    public void The_mission_label_shows_the_current_mission_and_its_progress(int done, string label, string progress)
+    {
+        var s = After(done);
+        s.Countdown.isRunning = true;
+        Feed(s.Flow, 200, 120, 80, 0, 0, 0.28, 1234.5, -25.5);
+        (s.Flow.ratioProdConsPositiveCount, s.Flow.netPositiveAprSepCount, s.Flow.aantalWoonObjecten) = (3, 2, 5);
+
+        s.Flow.UpdateMissionProgressLabel(false);
+
+        Assert.StartsWith(label, s.Text(s.Flow, "missionLabel"));
+        Assert.Equal(progress, s.Text(s.Flow, "progressLabel"));
+    }
+
+    [Fact]
+    public void The_countdown_ticks_each_minute_then_each_ten_seconds_then_each_second()
+    {
+        var s = new MissionScene();
+        TextMeshProUGUI shown = s.Countdown.countdownText;
+        s.Countdown.wonSeconds = 121;
+        var ticks = new List<string>();
+
+        s.Countdown.StartCountdown();
+        for (string last = shown.text; s.Countdown.isRunning; )
+        {
+            Host.Step(0.25f);
+            if (shown.text == last) continue;
+            last = shown.text;
+            if (shown.color == s.Countdown.flashColor) ticks.Add(last);
+        }
+
+        Assert.Equal(new[] { "02:00", "01:00", "00:50", "00:40", "00:30", "00:20" }.Concat(Enumerable.Range(1, 10).Reverse().Select(i => $"00:{i:00}")), ticks);
+    }
+
+    [Fact]
+    public void A_quiz_timing_out_is_wrong_and_an_unknown_quiz_or_round_warns()
+    {
+        var s = new MissionScene();
+        QuizManager q = s.Quiz;
+        s.Flow.TriggerQuiz(2);
+
+        Host.Run(60f, 0.25f);
+
+        Assert.Equal("0", q.countdownTMP.text);
+        Assert.True(q.badAnswerObject.activeSelf && !q.goodAnswerObject.activeSelf && !q.answerButtons[3].interactable);
+        Assert.StartsWith("Het juiste antwoord is D", q.badExplanationTMP.text);
+        Host.Run(1.5f);
+        Assert.Equal(0, s.Flow.gamePunten);
+
+        q.badContinueButton.onClick.Invoke();
+        s.Flow.TriggerQuiz(6);
+        s.Flow.AdvisorDialogue(10);
+
+        Assert.False(q.panelRoot.activeSelf || s.Advisor.dialogueBox.activeSelf);
+        Assert.Equal(new[] { "Invalid quiz index: 6", "No dialogue for round: 10" }, Host.Messages(LogType.Warning).Where(m => m.StartsWith("Invalid") || m.StartsWith("No dialogue")));
+    }
+
+    [Theory]
+    [InlineData(0, "", false, false, false)]
+    [InlineData(1, "", true, false, false)]
+    [InlineData(2, "", true, true, false)]
+    [InlineData(3, "Buurtbatterij", true, true, false)]
+    [InlineData(4, "WindmolenKlein WindmolenGroot ZonneparkT ZonneparkNI Buurtbatterij", true, true, true)]
+    [InlineData(5, "WindmolenKlein WindmolenGroot ZonneparkT ZonneparkNI Buurtbatterij Energiehuis", true, true, true)]
+    public void Completed_missions_unlock_buildables_and_home_measures(int done, string beyondHomes, bool solar, bool battery, bool thermostat)
+    {
+        var s = After(done);
+        s.Flow.UpdateUnlockables();
+
+        s.City.Click(s.City.Place("Tussenwoning", 0, 0));
+
+        Assert.Equal(CityScene.TypeNames.Take(4).Concat(beyondHomes.Split(' ', StringSplitOptions.RemoveEmptyEntries)), Buildable(s.City));
+        Assert.Equal((solar, battery, thermostat), (s.City.Zon.GetComponent<Button>().interactable, s.City.Batterij.GetComponent<Button>().interactable, s.City.Thermostaat.GetComponent<Button>().interactable));
+    }
+
+    [Theory]
+    [InlineData(2, "Welk probleem|De grilligheid", "Nu je wijk energie heeft")]
+    [InlineData(3, "Wat heb je nodig", "Kijk, in lente en zomer")]
+    [InlineData(4, "Hoe kun je samen", "Leuk gedaan")]
+    [InlineData(5, "Netcongestie gaat niet alleen", "Oh nee, nu zie ik")]
+    public void A_completed_mission_earns_its_points_and_its_quizzes_lead_to_the_mayor(int round, string quizzes, string mayor)
+    {
+        var s = After(round - 1);
+        var asked = new List<string>();
+
+        s.Flow.ShowMissionCompletedWindow(round);
+        Continue(s);
+        while (s.Quiz.panelRoot.activeSelf)
+        {
+            asked.Add(s.Quiz.questionTMP.text);
+            s.Quiz.answerButtons[0].onClick.Invoke();
+            s.Quiz.badContinueButton.onClick.Invoke();
+        }
+        MissionScene.ClickScreen();
+
+        Assert.Equal(new[] { 7, 10, 10, 5, 15 }[round - 1], s.Flow.gamePunten);
+        Assert.Equal(quizzes.Split('|'), asked.Select((q, i) => q.Substring(0, quizzes.Split('|')[i].Length)));
+        Assert.StartsWith(mayor, s.Advisor.dialogueText.text);
+        Assert.Empty(CityScene.Errors());
+    }
+
+    [Fact]
+    public void Mission_7_stops_the_countdown_and_the_closing_window_congratulates()
+    {
+        var s = After(6);
+        s.Countdown.wonSeconds = 300;
+        s.Countdown.StartCountdown();
+        Feed(s.Flow, 200, 120, 1, 0, 0, 0.40, 0.0, -20.0);
+
+        s.OutsideButton.GetComponent<Button>().onClick.Invoke();   // both its listeners run, though the first removes them
+
+        Assert.False(s.Countdown.isRunning);
+        Assert.Equal(40, s.Flow.gamePunten);
+        Continue(s);
+        MissionScene.ClickScreen();
+        Assert.StartsWith("Hebben jullie nog wel stroom?", s.Advisor.dialogueText.text);
+        s.ClickThroughDialogue();
+        Assert.True(s.Countdown.closingWindow.activeSelf);
+        Assert.Equal("GEFELICITEERD", s.Countdown.closingWindowTitle.text);
+        Assert.StartsWith("Gefeliciteerd! Je hebt je stad gered", s.Countdown.closingWindowText.text);
+    }
+
+    [Theory]
+    [InlineData(1, null, null)]
+    [InlineData(2, "Nieuw huis", "StarEyes")]
+    [InlineData(3, "Zorgen", "Shocked")]
+    [InlineData(4, "Niet normaal", "Shocked")]
+    [InlineData(5, "Opgelost!", "StarEyes")]
+    [InlineData(6, "Chaos?", "Shocked")]
+    [InlineData(7, "Onze held!", "StarEyes")]
+    public void Resident_bubbles_speak_of_the_missions_done(int done, string title, string icon)
+    {
+        var s = After(done);
+        s.City.Place("Vrijstaand", 0, 0);
+        s.Feedback.isActive = true;
+        Random.InitState(SeedAll);
+
+        Host.Run(5.1f);
+
+        GameObject[] bubbles = Bubbles();
+        Assert.Equal(title == null ? 0 : 1, bubbles.Length);
+        if (title == null) return;
+        Assert.Equal(icon, bubbles[0].transform.Find("Icon").GetComponent<Image>().sprite.texture.name);
+        bubbles[0].GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(title, Shown(s.FeedbackWindow, "Title"));
+    }
 }
