@@ -45,6 +45,12 @@ public class MissionTests : GameTest
         Assert.True(new[] { "woning", "zonOpDak", "thuisbatterij", "buurtbatterij", "windmolen", "zonnepark", "graadjeLager", "energiehuis", "weg" }.All(s.Flow.IsUnlocked));
         Assert.Equal(40, PlayerPrefs.GetInt("bandbreedteTerugleveringRuntime"));
         Assert.Empty(CityScene.Errors());
+
+        Host.Reset();   // a player who joined a session plays the missions
+        var join = Make<PlayerJoinManager>("PlayerJoinManager");
+        typeof(PlayerJoinManager).GetProperty("PlayerToken").SetValue(join, "token");
+        Make<GameModeManager>("GameModeManager");
+        Assert.True(new MissionScene(missions: false).Welcome.activeSelf);
     }
 
     [Fact]
