@@ -32,6 +32,10 @@ public class PlayerJoinUI : MonoBehaviour
         if (PlayerJoinManager.Instance == null) return;
         PlayerJoinManager.Instance.OnJoinSuccess -= HandleJoinSuccess;
         PlayerJoinManager.Instance.OnJoinFailed -= HandleJoinFailed;
+
+        if (SessionWebSocket.Instance == null) return;
+        SessionWebSocket.Instance.OnConnected -= HandleWSConnected;
+        SessionWebSocket.Instance.OnSessionStarted -= HandleSessionStarted;
     }
 
     private void OnJoinClicked()
@@ -64,6 +68,21 @@ public class PlayerJoinUI : MonoBehaviour
         // Switch to waiting room panel
         joinPanel.SetActive(false);
         waitingRoomPanel.SetActive(true);
+
+        // Connect to the session: announce ourselves, and go to the game when the coach starts
+        SessionWebSocket.Instance.OnConnected += HandleWSConnected;
+        SessionWebSocket.Instance.OnSessionStarted += HandleSessionStarted;
+        SessionWebSocket.Instance.Connect(response.session_code);
+    }
+
+    private void HandleWSConnected(string sessionCode)
+    {
+        SessionWebSocket.Instance.AnnouncePlayerJoined(PlayerJoinManager.Instance.Nickname);
+    }
+
+    private void HandleSessionStarted()
+    {
+        launcher.StartGame();
     }
 
     private void HandleJoinFailed(string error)

@@ -17,6 +17,15 @@ public class GameModeManager : MonoBehaviour
         Instance = this;
         DontDestroyOnLoad(this.gameObject);
         DetectMode();
+
+        // Detect again when a login, logout or join changes the mode
+        if (AuthManager.Instance != null)
+        {
+            AuthManager.Instance.OnVerifyOTPSuccess += DetectMode;
+            AuthManager.Instance.OnLogoutSuccess    += DetectMode;
+        }
+        if (PlayerJoinManager.Instance != null)
+            PlayerJoinManager.Instance.OnJoinSuccess += response => DetectMode();
     }
 
     void DetectMode()

@@ -113,7 +113,7 @@ public class InSessionCoachPanel : MonoBehaviour
         }
 
         PlayerPrefs.DeleteKey("active_session_code");
-        SceneManager.LoadScene("MainScene");
+        SceneManager.LoadScene("Main");
     }
 
     // ── SWS HANDLERS ─────────────────────────────────────────────────────────
@@ -154,7 +154,7 @@ public class InSessionCoachPanel : MonoBehaviour
     void HandleSessionEnded()
     {
         PlayerPrefs.DeleteKey("active_session_code");
-        SceneManager.LoadScene("MainScene");
+        SceneManager.LoadScene("Main");
     }
 
     void UpdatePlayerCount()

@@ -132,6 +132,9 @@ public class SessionPanel : MonoBehaviour
         _maxPlayers = session.max_players;
         _activeProjectName = SessionSettings.Instance.GetString("projectNaam", "");
         _joinedPlayers.Clear();
+        if (lobbyPlayerListContainer != null)
+            foreach (Transform child in lobbyPlayerListContainer)
+                Destroy(child.gameObject);
         SessionWebSocket.Instance.Connect(_activeSessionCode);
         lobbySessionCodeText.text = session.session_code;
         lobbyProjectNameText.text = string.IsNullOrEmpty(_activeProjectName) ? "Geen projectnaam" : _activeProjectName;
@@ -151,6 +154,9 @@ public class SessionPanel : MonoBehaviour
         SetLoading(false);
         _activeSessionCode = null;
         _joinedPlayers.Clear();
+        if (lobbyPlayerListContainer != null)
+            foreach (Transform child in lobbyPlayerListContainer)
+                Destroy(child.gameObject);
         PlayerPrefs.DeleteKey("active_session_code");
         SetState(PanelState.NoSession);
     }

@@ -49,6 +49,8 @@ public class GameFlowManager : MonoBehaviour
         { 
             gamePoints = value;
             ui_UpdateDashboard.UpdateGamePunten(gamePoints);
+            if (GameModeManager.Instance != null && GameModeManager.Instance.CurrentMode == GameMode.PlayerSession)
+                SessionWebSocket.Instance.SendScore(PlayerJoinManager.Instance.PlayerToken, gamePoints);
         }
     }    
 
@@ -786,6 +788,8 @@ public class GameFlowManager : MonoBehaviour
                 {
                     missionsCompleted[round-1] = 1; // Mark the mission as completed
                     gamePunten += gamePointsPerRound[round-1];
+                    if (GameModeManager.Instance != null && GameModeManager.Instance.CurrentMode == GameMode.PlayerSession)
+                        SessionWebSocket.Instance.SendMissionCompleted(PlayerJoinManager.Instance.PlayerToken, PlayerJoinManager.Instance.Nickname, round, gamePunten);
                     print($"Mission {round} completed!");
                 }
                 else
@@ -795,6 +799,8 @@ public class GameFlowManager : MonoBehaviour
             {
                 missionsCompleted[round-1] = 1; // default for mission 0 (unlock zon op dak)
                 gamePunten += gamePointsPerRound[round-1];
+                if (GameModeManager.Instance != null && GameModeManager.Instance.CurrentMode == GameMode.PlayerSession)
+                    SessionWebSocket.Instance.SendMissionCompleted(PlayerJoinManager.Instance.PlayerToken, PlayerJoinManager.Instance.Nickname, round, gamePunten);
                 print($"Mission {round} completed!");
             }
 
