@@ -154,12 +154,7 @@ namespace UnityStandIn
                     }
                 foreach (Transform t in all)
                 {
-                    foreach (Component c in t.gameObject.components.ToList())
-                    {
-                        if (awoken.Contains(c)) Lifecycle.Call(c, "OnDestroy");
-                        if (c is MonoBehaviour mb) { Coroutines.StopAll(mb); Invokes.Cancel(mb, null); }
-                        c.destroyed = true;
-                    }
+                    foreach (Component c in t.gameObject.components.ToList()) Teardown(c);
                     t.gameObject.destroyed = true;
                 }
                 go.transform.parent?.children.Remove(go.transform);
@@ -169,12 +164,18 @@ namespace UnityStandIn
             {
                 if (c is Transform) return;
                 if (c.gameObject.activeInHierarchy && Enabled(c) && awoken.Contains(c)) Lifecycle.Call(c, "OnDisable");
-                if (awoken.Contains(c)) Lifecycle.Call(c, "OnDestroy");
-                if (c is MonoBehaviour mb) { Coroutines.StopAll(mb); Invokes.Cancel(mb, null); }
-                c.destroyed = true;
+                Teardown(c);
                 c.gameObject.RemoveComponent(c);
             }
             else obj.destroyed = true;
+        }
+
+        // OnDestroy, then the component's coroutines and invokes end and it compares equal to null
+        static void Teardown(Component c)
+        {
+            if (awoken.Contains(c)) Lifecycle.Call(c, "OnDestroy");
+            if (c is MonoBehaviour mb) { Coroutines.StopAll(mb); Invokes.Cancel(mb, null); }
+            c.destroyed = true;
         }
 
         public static void RunStarts()
@@ -290,8 +291,7 @@ namespace UnityStandIn
                     yield return f;
         }
 
-        static bool OwnEngineState(FieldInfo f) => f.DeclaringType.Assembly == typeof(Object).Assembly && f.DeclaringType.Namespace == "UnityEngine" &&
-            (f.DeclaringType == typeof(Component) || f.DeclaringType == typeof(GameObject));
+        static bool OwnEngineState(FieldInfo f) => f.DeclaringType == typeof(Component) || f.DeclaringType == typeof(GameObject);
 
         // Unity copies serialized state: of the game's scripts the public and [SerializeField] fields, while the
         // engine's own components (these stand-ins) carry all their state. Runtime listeners are not copied.
