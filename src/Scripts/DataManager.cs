@@ -210,6 +210,15 @@ public class DataManager : MonoBehaviour
             }
 
             jaarpiekTekort = totaalNettoPerUur.Values.Max();
+            if(jaarpiekTekort < 0)
+            {
+                jaarpiekTekort = 0;
+            }
+        }
+        else
+        {
+            jaarpiekOverschot = 0;
+            jaarpiekTekort = 0;
         }
 
         zeroOnBalance = energyProfileData.CalculateZeroBalance(totaalNettoPerUur);

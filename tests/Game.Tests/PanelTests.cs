@@ -295,6 +295,25 @@ public class PanelTests : GameTest
         Assert.Equal(new Vector2(0.5f, 1f), Read<RectTransform>(draw, "safeZoneRect").anchorMax);
     }
 
+    [Fact]
+    public void A_producer_only_city_draws_nothing_and_an_emptied_city_uses_no_budget()
+    {
+        var city = new CityScene();
+        BandwidthGauge draw = Gauge(city.Dashboard, "afnameGauge"), feedIn = Gauge(city.Dashboard, "terugleverGauge");
+        Image drawFill = Read<Image>(draw, "fillImage"), feedInFill = Read<Image>(feedIn, "fillImage");
+        ObjectStats windmill = city.Place("WindmolenGroot", 0, 0);
+        Assert.True(city.Holons.Container[0].totaalNettoPerUur.Values.Max() < 0);
+
+        Assert.Equal(0f, drawFill.fillAmount);
+        Assert.Equal(new Color(0.2f, 0.8f, 0.3f), drawFill.color);
+        Assert.True(feedInFill.fillAmount > 0);
+
+        city.Click(windmill);
+        city.RemoveButton.onClick.Invoke();
+        Host.Step();
+        Assert.Equal((0f, 0f), (drawFill.fillAmount, feedInFill.fillAmount));
+    }
+
     [Theory]
     [InlineData(150f, 0.75f, true)]
     [InlineData(50f, 0.25f, false)]
