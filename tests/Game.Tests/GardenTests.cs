@@ -24,9 +24,11 @@ public class GardenTests : GameTest
     LeanButton cancel;
     ParticleSystem smoke;
 
-    /// <summary>The garden scene: a camera looking down on the grid, the event system, PlaceObject with its previews.</summary>
+    /// <summary>The garden scene: the tile grid InitializeGrid lays from the shipped tiles, a camera looking down on it, the event system,
+    /// PlaceObject with its previews. One frame runs (the grid's Start).</summary>
     void BuildGarden()
     {
+        new GameObject("Grid").AddComponent<InitializeGrid>();
         cam = Make<Camera>("Main Camera");
         cam.orthographic = true;
         cam.transform.position = new Vector3(0, 10, 0);
@@ -48,24 +50,15 @@ public class GardenTests : GameTest
         string[] previews = { "tempTown", "tempIndustry", "tempFarm", "tempNature", "tempWater" };
         for (int i = 0; i < previews.Length; i++)
             Wire(place, previews[i], new GameObject(previews[i]) { transform = { position = new Vector3(i * 3, -5, 20) } });
+        Host.Step();
     }
 
-    static GameObject Tile(string name, float x, string tag = "Untagged")
-    {
-        var tile = Make<BoxCollider>(name).gameObject;
-        tile.transform.position = new Vector3(x, 0, 0);
-        tile.tag = tag;
-        return tile;
-    }
+    static GameObject Tile(string name) => GameObject.Find(name);
 
     void Point(GameObject tile) => Input.mousePosition = cam.WorldToScreenPoint(tile.transform.position);
 
     /// <summary>Enters the garden as a tile button does: FollowObject with the menu's tile of that type.</summary>
-    void Follow(string type)
-    {
-        Host.Step();
-        place.FollowObject(new GameObject(type));
-    }
+    void Follow(string type) => place.FollowObject(new GameObject(type));
 
     GameObject Preview(string field) => Read<GameObject>(place, field);
 
@@ -90,7 +83,7 @@ public class GardenTests : GameTest
     public void Picking_a_tile_type_shows_its_preview_over_the_tile_under_the_pointer(string type, string previewField)
     {
         BuildGarden();
-        GameObject a = Tile("Default0-0", 0), b = Tile("Default1-0", 2);
+        GameObject a = Tile("Default0-0"), b = Tile("Default2-0");
         Follow(type);
         Assert.True(cancel.gameObject.activeSelf);
 
@@ -107,7 +100,7 @@ public class GardenTests : GameTest
     public void The_preview_stays_while_the_top_UI_element_under_the_pointer_is_NonInteractable()
     {
         BuildGarden();
-        GameObject a = Tile("Default0-0", 0), b = Tile("Default1-0", 2);
+        GameObject a = Tile("Default0-0"), b = Tile("Default2-0");
         Follow("Wijk");
         Point(a);
         Host.Step();
@@ -124,10 +117,10 @@ public class GardenTests : GameTest
     }
 
     [Fact]
-    public void A_click_places_the_tile_offline_replaces_the_grid_tile_and_smokes_once_while_held()
+    public void A_click_places_the_tile_offline_replaces_the_tile_under_it_and_smokes_once_while_held()
     {
         BuildGarden();
-        GameObject a = Tile("Default0-0", 0), b = Tile("Default1-0", 2);
+        GameObject a = Tile("Default0-0"), b = Tile("Default2-0");
         Vector3 at = a.transform.position;
         Follow("Industrie");
         Point(a);
@@ -146,6 +139,15 @@ public class GardenTests : GameTest
         Assert.Equal(2, placed.transform.childCount);
         Assert.True(b == null);
         Assert.Equal(at + Vector3.up, smoke.transform.position);
+
+        Input.Release(KeyCode.Mouse0);
+        Host.Step();
+        Follow("Water");   // a placed tile is replaced by the next pick placed on it
+        Point(tile.gameObject);
+        Input.Press(KeyCode.Mouse0);
+        Host.Step();
+        Assert.True(tile == null);
+        Assert.Equal(("Water(Clone)", at), (placed.transform.GetChild(1).name, placed.transform.GetChild(1).position));
         Assert.Empty(Host.Messages(LogType.Error).Concat(Host.Messages(LogType.Exception)));
     }
 
@@ -153,10 +155,11 @@ public class GardenTests : GameTest
     [InlineData("CancelTilePlacement", "Untagged")]
     [InlineData("NonInteractable", "Untagged")]
     [InlineData(null, "PlacedObject")]
-    public void Nothing_is_placed_over_blocking_UI_or_on_a_placed_tile(string uiTag, string tileTag)
+    public void Nothing_is_placed_over_blocking_UI_or_on_a_PlacedObject(string uiTag, string tileTag)
     {
         BuildGarden();
-        GameObject a = Tile("Default0-0", 0, tileTag);
+        GameObject a = Tile("Default0-0");
+        a.tag = tileTag;
         if (uiTag != null) events.UnderPointer.Add(new GameObject("Button") { tag = uiTag });
         Follow("Boerderij");
         Point(a);
@@ -172,7 +175,7 @@ public class GardenTests : GameTest
     public void Cancel_hides_the_button_puts_the_preview_back_and_stops_placing()
     {
         BuildGarden();
-        GameObject a = Tile("Default0-0", 0);
+        GameObject a = Tile("Default0-0");
         Follow("Water");
         Vector3 home = Preview("tempWater").transform.position;
         Point(a);
@@ -227,7 +230,7 @@ public class GardenTests : GameTest
         JoinRoom("Anna");
         PhotonHost.AddRemotePlayer("Bram", new Hashtable { { "avatar", 1 } });
         BuildGarden();
-        GameObject a = Tile("Default0-0", 0);
+        GameObject a = Tile("Default0-0");
         Vector3 at = a.transform.position;
         Host.Step();
         Host.Step();
@@ -270,7 +273,7 @@ public class GardenTests : GameTest
     public void The_registrar_makes_grid_prefabs_spawnable_by_name_once_and_survives_a_scene_load()
     {
         typeof(PhotonPrefabRegistrar).GetField("_registeredOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        static GameObject Prefab(string name, params System.Type[] parts) => Host.MakePrefab(new GameObject(name, parts));
+        static GameObject Prefab(string name, params System.Type[] parts) => Host.MakePrefab(new GameObject(name, parts.Append(typeof(PhotonView)).ToArray()));
         var pool = new DefaultPool();
         pool.ResourceCache["Huis"] = Prefab("Huis");
         PhotonNetwork.PrefabPool = pool;

@@ -239,7 +239,8 @@ namespace Photon.Pun
         /// Instantiates the prefab that PrefabPool finds under the name (DefaultPool: its ResourceCache, then Resources)
         /// at the position. Every PhotonView of the copy gets a new ViewID, this player as owner and the data as
         /// InstantiationData before the copy comes alive (a DefaultPool copy of a prefab asset: before its Awake;
-        /// always before its Start). A prefab without a PhotonView is instantiated all the same (PUN refuses it).
+        /// always before its Start). A prefab without a PhotonView is refused, as PUN does: an error, the copy is
+        /// destroyed and null returned.
         /// </summary>
         public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
         {
@@ -249,8 +250,15 @@ namespace Photon.Pun
                 Debug.LogError($"PhotonNetwork.Instantiate failed: the prefab pool found no prefab \"{prefabName}\".");
                 return null;
             }
+            PhotonView[] views = go.GetComponentsInChildren<PhotonView>(true);
+            if (views.Length == 0)
+            {
+                Object.Destroy(go);
+                Debug.LogError($"PhotonNetwork.Instantiate refused \"{prefabName}\": a networked prefab needs a PhotonView.");
+                return null;
+            }
             int owner = LocalPlayer.ActorNumber;
-            foreach (PhotonView view in go.GetComponentsInChildren<PhotonView>(true))
+            foreach (PhotonView view in views)
             {
                 view.ViewID = Math.Max(owner, 1) * PhotonView.ViewsPerPlayer + (++instantiatedViews % PhotonView.ViewsPerPlayer);
                 view.ownerActorNumber = owner;
