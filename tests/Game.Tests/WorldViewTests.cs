@@ -314,17 +314,13 @@ public class WorldViewTests : GameTest
     [Fact]
     public void Upgrade_shows_rising_particles_a_magic_circle_and_plays_the_chime_on_the_selected_building()
     {
-        Make<PlacedObjectRegistry>("Registry");
-        var building = new GameObject("Tussenwoning");
-        building.AddComponent<ObjectStats>().ID = 5;
-        var effect = building.AddComponent<BuildingUpgradeEffect>();
-        var panel = WorldTests.Off("ObjectPanel").AddComponent<UI_ShowObjectInfo>();
-        panel.selectedObjectID = 5;
-        var data = WorldTests.Off("DataManager").AddComponent<UpdateObjectData>();
-        Wire(data, "showObjectInfo", panel);
-        Host.Step();
+        var city = new CityScene();
+        ObjectStats home = city.Place("Tussenwoning", 0, 0);
+        city.Click(home);
+        GameObject building = home.gameObject;
+        var effect = building.GetComponent<BuildingUpgradeEffect>();
 
-        data.TriggerBuildingUpgradeAnimation(BuildingUpgradeEffect.UpgradeType.Battery);
+        city.Batterij.GetComponent<Button>().onClick.Invoke();
         LineRenderer[] circles = { building.transform.Find("MagicCircle_Outer").GetComponent<LineRenderer>(), building.transform.Find("MagicCircle_Inner").GetComponent<LineRenderer>() };
         Assert.All(circles, c => Assert.True(c.enabled));
         Assert.Equal("UpgradeChime", building.GetComponent<AudioSource>().OneShots.Single().name);
