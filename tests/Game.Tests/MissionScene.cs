@@ -83,10 +83,7 @@ public sealed class MissionScene
         TourToggle.onValueChanged.AddListener(_ => Tour.ToggleStartStopCinematic());
 
         Feedback = Child<NeighborhoodFeedback>(parts, "NeighborhoodFeedback");
-        var bubble = new GameObject("ThoughtBubble", typeof(RectTransform), typeof(Canvas), typeof(Button));
-        bubble.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
-        Child<Image>(bubble, "Icon");
-        Feedback.thoughtBubblePrefab = Host.MakePrefab(bubble);
+        Feedback.thoughtBubblePrefab = Resources.Load<GameObject>("Prefabs/ThoughtBubble");
         FeedbackWindow = Feedback.feedbackWindow = Child<Popup>(parts, "FeedbackWindow").gameObject;
         Child<TextMeshProUGUI>(FeedbackWindow, "Title");
         Child<TextMeshProUGUI>(FeedbackWindow, "Description");

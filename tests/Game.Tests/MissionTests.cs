@@ -360,6 +360,7 @@ public class MissionTests : GameTest
         GameObject[] bubbles = Bubbles();
         Assert.Equal(homes.Select(h => h.transform.position + new Vector3(3, 9, -10)), bubbles.Select(b => b.transform.position));
         Assert.Equal(new Vector3(0.1f, 0.1f, 0.1f), bubbles[0].transform.localScale);
+        Assert.Same(s.City.Camera, bubbles[0].GetComponent<Canvas>().worldCamera);   // a world-space bubble
         Assert.Equal("StarEyes", bubbles[0].transform.Find("Icon").GetComponent<Image>().sprite.texture.name);
 
         bubbles[1].GetComponent<Button>().onClick.Invoke();
