@@ -9,7 +9,8 @@ using UnityStandIn;
 /// <summary>
 /// The city scene (PlayerPrefs gameModeActive written first, as the start menu does) with the mission parts the game
 /// flow drives: welcome start button, the advisor's voice, quiz popup, countdown with event and closing windows,
-/// cinematic tour (toggle, camera, bars, title) and resident feedback (bubble prefab, window). Popups start closed.
+/// cinematic tour (toggle, camera, bars, title, the shipped tour and its markers) and resident feedback (bubble prefab,
+/// window). Popups start closed.
 /// </summary>
 public sealed class MissionScene
 {
@@ -81,6 +82,12 @@ public sealed class MissionScene
         Child<Image>(TourToggle.gameObject, "Off");
         Child<Image>(TourToggle.gameObject, "On").enabled = false;
         TourToggle.onValueChanged.AddListener(_ => Tour.ToggleStartStopCinematic());
+        Tour.tour = Resources.Load<CinematicTourAsset>("Cinematic/StadsTour");
+        foreach (var (id, position, fov) in new[] { ("Overzicht", new Vector3(0, 30, -20), 55f), ("Woonwijk", new Vector3(0, 12, -8), 50f), ("Windpark", new Vector3(20, 15, 0), 45f) })
+        {
+            CinematicMarker marker = Child<CinematicMarker>(parts, "Marker" + id);
+            (marker.id, marker.fov, marker.transform.position) = (id, fov, position);
+        }
 
         Feedback = Child<NeighborhoodFeedback>(parts, "NeighborhoodFeedback");
         Feedback.thoughtBubblePrefab = Resources.Load<GameObject>("Prefabs/ThoughtBubble");

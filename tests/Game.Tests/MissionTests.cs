@@ -289,24 +289,14 @@ public class MissionTests : GameTest
         Assert.Empty(CityScene.Errors());
     }
 
-    static CinematicMarker Marker(string id, float x)
-    {
-        var m = new GameObject("Marker" + id).AddComponent<CinematicMarker>();
-        m.id = id;
-        m.transform.position = new Vector3(x, 10, 0);
-        return m;
-    }
-
     [Fact]
     public void The_tour_loops_the_cinematic_camera_along_its_shots_and_stopping_restores_all()
     {
         PlayerPrefs.SetString("projectNaam", "Zonnedorp");
         var s = new MissionScene();
         CinematicTourManager t = s.Tour;
-        Marker("A", 0); Marker("B", 10); Marker("C", 20);
-        t.tour = ScriptableObject.CreateInstance<CinematicTourAsset>();
-        t.tour.shots.Add(new CinematicTourAsset.Shot { startMarkerId = "A", endMarkerId = "B", duration = 1f });
-        t.tour.shots.Add(new CinematicTourAsset.Shot { startMarkerId = "B", endMarkerId = "C", duration = 1f });
+        var markers = Object.FindObjectsOfType<CinematicMarker>().ToDictionary(m => m.id);
+        Vector3 At(string id) => markers[id].transform.position;
 
         s.TourToggle.isOn = true;
 
@@ -314,10 +304,11 @@ public class MissionTests : GameTest
         Assert.False(s.City.BuildButton.gameObject.activeSelf);
         Assert.True(s.CinemaTrack.isPlaying && t.cinematicVolumeGO.activeSelf);
         Assert.Equal("Zonnedorp", t.cityTitle.text);
-        Assert.Equal(new Vector3(0, 10, 0), s.CinemaCam.transform.position);
-        var xs = Enumerable.Range(0, 150).Select(_ => { Host.Step(); return s.CinemaCam.transform.position.x; }).ToList();
-        int atC = xs.IndexOf(20f);
-        Assert.True(xs.IndexOf(10f) > 0 && atC > xs.IndexOf(10f) && xs.Skip(atC).Contains(0f));   // A to B, B to C, again from A
+        Assert.Equal(At("Overzicht"), s.CinemaCam.transform.position);
+        var path = Enumerable.Range(0, 300).Select(_ => { Host.Step(0.1f); return (s.CinemaCam.transform.position, s.CinemaCam.fieldOfView); }).ToList();
+        int Reach(string id, int from) => path.FindIndex(from, p => p == (At(id), markers[id].fov));
+        int wijk = Reach("Woonwijk", 0), wind = Reach("Windpark", wijk + 1), back = Reach("Overzicht", wind + 1);
+        Assert.True(wijk > 50 && wind > wijk + 50 && back > wind + 70 && Reach("Woonwijk", back + 1) > back);   // each shot over its duration, then again
         Assert.Equal((1f, 0f, 80f, 1f), (t.cityTitleGroup.alpha, t.uiRoot.alpha, t.topBar.sizeDelta.y, t.cinematicVolumeGO.GetComponent<UnityEngine.Rendering.Volume>().weight));
         Assert.True(s.TourToggle.GetComponentsInChildren<Image>()[1].enabled && !s.TourToggle.GetComponentsInChildren<Image>()[0].enabled);
 
