@@ -270,6 +270,10 @@ public class DataManager : MonoBehaviour
 
         for (int i = 0; i < activeInventory.Container.Count; i++)
         {
+            objectType type = activeInventory.Container[i].objectType;
+            if (type != objectType.Tussenwoning && type != objectType.TweeOnderEenKap && type != objectType.Vrijstaand && type != objectType.AppartementenComplex)
+                continue;
+
             if (activeInventory.Container[i].totaalOpwekPerUur.Values.Sum() >= activeInventory.Container[i].totaalVerbruikPerUur.Values.Sum())
             {
                 ratioProdConsPositiveCount++;

@@ -314,6 +314,19 @@ public class CityCoreTests : GameTest
     }
 
     [Fact]
+    public void Only_home_blocks_count_toward_the_blocks_that_produce_enough_or_stay_below_zero()
+    {
+        var city = new CityScene();
+        city.Place("Tussenwoning", 0, 0);
+        city.Place("WindmolenKlein", 2, 0);
+        Host.Run(0.25f);
+
+        GameFlowManager f = city.GameFlow;
+        Assert.Equal((0, 0, 1), (f.ratioProdConsPositiveCount, f.netPositiveAprSepCount, f.aantalWoonObjecten));
+        Assert.Equal((0, 0), (f.ratioProdCons, f.netPositiveAprSep));
+    }
+
+    [Fact]
     public void A_building_placed_without_a_build_condition_keeps_ID_0_and_is_not_registered()
     {
         var city = new CityScene();
