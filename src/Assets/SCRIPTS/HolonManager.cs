@@ -64,6 +64,7 @@ public class HolonManager : MonoBehaviour
             holonInventory.Container[i].bb_lading = energyProfileData.GenerateEmptyProfile(holonInventory.Container[i].bb_lading);
             holonInventory.Container[i].curtailment_overschotPerUur = new Dictionary<DateTime, double>(8760);
             holonInventory.Container[i].curtailment_overschotPerUur = energyProfileData.GenerateEmptyProfile(holonInventory.Container[i].curtailment_overschotPerUur);
+            holonInventory.Container[i].curtailment_overschotPerJaar = 0;
         }
 
         for(int i = 0; i < activeInventory.Container.Count; i++) 
