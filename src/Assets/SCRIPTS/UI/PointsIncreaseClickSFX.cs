@@ -116,7 +116,7 @@ public class PointsIncreaseClickSFX : MonoBehaviour
         for (int i = 0; i < text.Length; i++)
         {
             char c = text[i];
-            if (char.IsDigit(c) || c == '-' || c == '+')
+            if (char.IsDigit(c) || ((c == '-' || c == '+') && i + 1 < text.Length && char.IsDigit(text[i + 1])))
             {
                 start = i;
                 break;
