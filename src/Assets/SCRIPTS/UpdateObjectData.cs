@@ -801,7 +801,8 @@ public class UpdateObjectData : MonoBehaviour
         {
             if (idToSearch == activeInventory.Container[i].ID)
             {
-                activeInventory.Container[i].aantalEenheden = int.Parse(input.text.ToString());
+                if (int.TryParse(input.text, out int aantal))
+                    activeInventory.Container[i].aantalEenheden = aantal;
                 break;
             }
         }
