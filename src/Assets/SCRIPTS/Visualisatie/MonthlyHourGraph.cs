@@ -74,7 +74,7 @@ public class MonthlyHourGraph : MonoBehaviour
 
         // One value per hour of the month
         var yA = MonthDictToHourlyList(monthsA[currentMonthIndex], currentYear, currentMonthIndex);
-        List<double> yB = null;
+        List<double> yB = monthsB != null ? MonthDictToHourlyList(monthsB[currentMonthIndex], currentYear, currentMonthIndex) : null;
 
         graphChart.DataSource.StartBatch();
 
@@ -88,6 +88,12 @@ public class MonthlyHourGraph : MonoBehaviour
         for (int i = 0; i < yA.Count; i++)
         {
             graphChart.DataSource.AddPointToCategory("Energie Huishouden", i, yA[i]);
+        }
+
+        // Buurtbatterij
+        for (int i = 0; yB != null && i < yB.Count; i++)
+        {
+            graphChart.DataSource.AddPointToCategory("Buurtbatterij", i, yB[i]);
         }
 
         // axis
