@@ -106,7 +106,6 @@ public class UI_ShowHolonInfo : MonoBehaviour
         }
 
         int hourCount = _weeklyData.Count;
-        if (hourCount <= 0) return;
 
         // ---- values + limits ----
         bandbreedteAfnInt = PlayerPrefs.GetInt("bandbreedteAfnameRuntime");
@@ -126,6 +125,7 @@ public class UI_ShowHolonInfo : MonoBehaviour
         graphChartPI.DataSource.ClearCategory("Player 2");
         graphChartPI.DataSource.ClearCategory("Bandbreedte netbudget afname");
         graphChartPI.DataSource.ClearCategory("Bandbreedte netbudget teruglevering");
+        if (hourCount <= 0) { graphChartPI.DataSource.EndBatch(); return; }
 
         double maxOfData_part = 0.0;
         double maxAbsEnergiehuishouden = 0.0;
@@ -394,8 +394,8 @@ public class UI_ShowHolonInfo : MonoBehaviour
             DateTime ts = kvp.Key;
             double value = kvp.Value;
 
-            // Alleen tijdstippen binnen seizoen
-            if (ts < seasonStart || ts > seasonEnd) continue;
+            // Alleen tijdstippen binnen seizoen (winter telt ook vanaf 21 december van het datajaar)
+            if ((ts < seasonStart || ts > seasonEnd) && !(season == Season.Winter && ts >= seasonStart.AddYears(1))) continue;
 
             // Alleen positieve waarden
             if (value <= 0) continue;
