@@ -59,6 +59,11 @@ public class ShinyButtonUI : MonoBehaviour
         if (_routine != null) StopCoroutine(_routine);
     }
 
+    void OnDestroy()
+    {
+        Destroy(_matInstance);
+    }
+
     IEnumerator SweepRoutine()
     {
         while (true)
