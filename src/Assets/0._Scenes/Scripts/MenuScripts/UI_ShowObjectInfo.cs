@@ -329,6 +329,11 @@ public class UI_ShowObjectInfo : MonoBehaviour
                 else
                     print("FOUT: geen data beschikbaar voor grafiekweergave");
             }
+            else
+            {
+                graphChart.DataSource.ClearCategory("Energie Huishouden");
+                graphChart.DataSource.ClearCategory("Thuisbatterij");
+            }
         }
 
     }
