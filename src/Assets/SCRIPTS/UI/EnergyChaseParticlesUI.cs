@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using TMPro;
@@ -58,6 +59,7 @@ public class EnergyChaseParticlesUI : MonoBehaviour
     private int _lastPoints;
     private string _lastSeenText;
     private float _cooldownT;
+    private readonly List<RectTransform[]> _runningChases = new List<RectTransform[]>();
 
     private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
 
@@ -130,7 +132,18 @@ public class EnergyChaseParticlesUI : MonoBehaviour
             img.color = new Color(c.r, c.g, c.b, 0f);
         }
 
+        _runningChases.Add(dots);
         StartCoroutine(AnimateChase(dots, imgs, startU));
+    }
+
+    private void OnDisable()
+    {
+        // A chase stopped halfway never reaches its cleanup: remove its dots here
+        StopAllCoroutines();
+        foreach (var dots in _runningChases)
+            foreach (var dot in dots)
+                if (dot != null) Destroy(dot.gameObject);
+        _runningChases.Clear();
     }
 
     private (RectTransform, Image) CreateDot(string name)
@@ -203,6 +216,7 @@ public class EnergyChaseParticlesUI : MonoBehaviour
         {
             if (dots[i] != null) Destroy(dots[i].gameObject);
         }
+        _runningChases.Remove(dots);
     }
 
     private float AlphaEnvelope(float p)
@@ -276,7 +290,7 @@ public class EnergyChaseParticlesUI : MonoBehaviour
         for (int i = 0; i < text.Length; i++)
         {
             char c = text[i];
-            if (char.IsDigit(c) || c == '-' || c == '+') { start = i; break; }
+            if (char.IsDigit(c) || ((c == '-' || c == '+') && i + 1 < text.Length && char.IsDigit(text[i + 1]))) { start = i; break; }
         }
         if (start < 0) return fallback;
 
