@@ -194,7 +194,7 @@ public class DataManager : MonoBehaviour
             totaalJaarlijkseKosten += holonInventory.Container[i].jaarlijkseKosten;
 
             //Energieprijs per kWh
-            energiekostenPerKwh = totaalJaarlijkseKosten / totaleConsumptie;
+            energiekostenPerKwh = totaleConsumptie != 0 ? totaalJaarlijkseKosten / totaleConsumptie : 0;
         }
 
         totaalVerbruikPerUur = energyProfileData.SumDictionaries(totaalVerbruikPerUurList);
