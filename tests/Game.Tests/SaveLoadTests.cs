@@ -120,6 +120,19 @@ public class SaveLoadTests : GameTest
     }
 
     [Fact]
+    public void A_session_that_has_not_saved_yet_loads_the_file_all_the_same()
+    {
+        var (city, file) = SavedCity();
+        city.Place("Vrijstaand", 6, 6);
+        Wire(city.BaseGame, "inventoryObject", null);   // as in a session that never saved: the first save assigns it
+
+        Assert.Equal("Klaar! 100%", Load(city, file).Last());
+        Assert.Equal(3, city.ActiveInventory.Container.Count);
+        Assert.Equal(3, city.Grid.PlacedObjects.Count);
+        Assert.True(city.DataManager.gameLoaded);
+    }
+
+    [Fact]
     public void Delete_removes_the_chosen_file_and_a_missing_one_is_reported()
     {
         var city = new CityScene();

@@ -99,7 +99,6 @@ public class BaseGameManager : MonoBehaviour
         if (inventoryObject == null)
         {
             inventoryObject = updateObjectData.activeInventory;
-            yield break;
         }
 
         if (holonObject == null)
