@@ -63,7 +63,7 @@ public class SaveManager : MonoBehaviour
         };
 
         string jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(saveSlotData);
-        UnityWebRequest request = new UnityWebRequest(backendUrl + "/save", "POST");
+        using UnityWebRequest request = new UnityWebRequest(backendUrl + "/save", "POST");
         byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(jsonData);
         request.uploadHandler = new UploadHandlerRaw(bodyRaw);
         request.downloadHandler = new DownloadHandlerBuffer();
@@ -90,8 +90,8 @@ public class SaveManager : MonoBehaviour
             yield break;
         }
 
-        string url = $"{backendUrl}/load?username={username}&slot={slot}";
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        string url = $"{backendUrl}/load?username={UnityWebRequest.EscapeURL(username)}&slot={slot}";
+        using UnityWebRequest request = UnityWebRequest.Get(url);
         request.SetRequestHeader("Content-Type", "application/json");
 
         yield return request.SendWebRequest();
@@ -112,8 +112,8 @@ public class SaveManager : MonoBehaviour
 
     public IEnumerator ListSaveSlots(string username, Action<List<int>> onSlotsReceived)
     {
-        string url = backendUrl + "/list_saves?username=" + username;
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        string url = backendUrl + "/list_saves?username=" + UnityWebRequest.EscapeURL(username);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
         request.SetRequestHeader("Content-Type", "application/json");
 
         yield return request.SendWebRequest();
@@ -144,8 +144,8 @@ public class SaveManager : MonoBehaviour
             yield break;
         }
 
-        string url = $"{backendUrl}/delete?username={username}&slot={slot}";
-        UnityWebRequest request = UnityWebRequest.Delete(url);
+        string url = $"{backendUrl}/delete?username={UnityWebRequest.EscapeURL(username)}&slot={slot}";
+        using UnityWebRequest request = UnityWebRequest.Delete(url);
         request.SetRequestHeader("Content-Type", "application/json");
 
         yield return request.SendWebRequest();
