@@ -49,7 +49,7 @@ public class PlayerJoinManager : MonoBehaviour
 
         if (www.result == UnityWebRequest.Result.Success)
         {
-            var response = JsonUtility.FromJson<JoinResponse>(www.downloadHandler.text);
+            var response = Newtonsoft.Json.JsonConvert.DeserializeObject<JoinResponse>(www.downloadHandler.text);
             PlayerToken = response.player_token;
             Nickname = response.nickname;
             SessionCode = response.session_code;
