@@ -141,6 +141,7 @@ public class PlaceObject : MonoBehaviour
     {
         activateTileFollow = true;
         cancelPlacementButton.gameObject.SetActive(true);
+        cancelPlacementButton.GetComponent<LeanButton>().OnClick.RemoveListener(CancelTilePlacement);
         cancelPlacementButton.GetComponent<LeanButton>().OnClick.AddListener(CancelTilePlacement);
 
         selectedObjectName = selectedObj.name.ToString().Replace("(Clone)", "");
