@@ -12,10 +12,18 @@ public class SessionHistoryPanel : MonoBehaviour
     public TextMeshProUGUI emptyText;
 
     private const string BASE_URL = "https://server.example";
+    private IEnumerator loadHistory;
 
     private void OnEnable()
     {
-        StartCoroutine(LoadHistory());
+        StartCoroutine(loadHistory = LoadHistory());
+    }
+
+    private void OnDisable()
+    {
+        // the stopped load releases its request; the next enable loads again
+        ((System.IDisposable)loadHistory)?.Dispose();
+        SetLoading(false);
     }
 
     private IEnumerator LoadHistory()
