@@ -164,6 +164,7 @@ public class SessionPanel : MonoBehaviour
     void HandleSessionCloseFailed(string error)
     {
         SetLoading(false);
+        lobbyStatusText.text = error;
     }
 
     void HandleSessionsLoaded(SessionManager.SessionData[] sessions)
@@ -193,8 +194,9 @@ public class SessionPanel : MonoBehaviour
 
     void HandlePlayerJoined(string nickname)
     {
-        if (!_joinedPlayers.Contains(nickname))
-            _joinedPlayers.Add(nickname);
+        if (_joinedPlayers.Contains(nickname))
+            return;
+        _joinedPlayers.Add(nickname);
 
         UpdateLobbyPlayerCount();
 
