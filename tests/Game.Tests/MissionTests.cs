@@ -333,6 +333,20 @@ public class MissionTests : GameTest
     }
 
     [Fact]
+    public void A_tour_whose_markers_are_missing_from_the_scene_stops_instead_of_freezing_the_game()
+    {
+        var s = new MissionScene();
+        foreach (CinematicMarker m in Object.FindObjectsOfType<CinematicMarker>()) Object.Destroy(m.gameObject);
+        Host.Step();
+
+        var start = System.Threading.Tasks.Task.Run(() => { s.TourToggle.isOn = true; Host.Step(); });
+        Assert.True(start.Wait(TimeSpan.FromSeconds(10)), "the tour froze the game");
+
+        Assert.False(s.Tour.running || s.TourToggle.isOn);
+        Assert.True(s.City.Camera.enabled && s.City.BuildButton.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void From_mission_3_resident_bubbles_open_their_story_and_vanish()
     {
         var s = new MissionScene();

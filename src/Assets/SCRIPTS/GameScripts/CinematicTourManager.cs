@@ -183,6 +183,9 @@ public class CinematicTourManager : MonoBehaviour
                 // Consume any skip so we don’t carry it into the next shot
                 _skipRequested = false;
             }
+
+            // No shot could be played: stop, as with an empty tour
+            if (firstShot) { StopCinematic(); yield break; }
         }
     }
 
