@@ -137,8 +137,8 @@ public class CinematicTourManager : MonoBehaviour
                 float startFov = _activeCam.fieldOfView;
                 float endFov = endM ? endM.fov : s.fov;
 
-                // Hard-cut with short fade without visiting (0,0,0)
-                if (!firstShot) yield return DipToBlack(fadePeakAlpha, cutFade);
+                // Hard-cut with short fade without visiting (0,0,0): the snap below comes at the fade's peak
+                if (!firstShot && screenFader) { StartCoroutine(DipToBlack(fadePeakAlpha, cutFade)); yield return new WaitForSecondsRealtime(cutFade); }
                 firstShot = false;
 
                 // Snap before the timed move so we never pass through origin
@@ -287,6 +287,8 @@ public class CinematicTourManager : MonoBehaviour
         else
         {
             // Without a separate cinematic camera, drive mainCam in perspective mode
+            savedOrtho = mainCam.orthographic; savedFov = mainCam.fieldOfView;
+            savedPos = mainCam.transform.position; savedFwd = mainCam.transform.forward; savedUp = mainCam.transform.up;
             mainCam.orthographic = false;
         }
         
@@ -330,6 +332,12 @@ public class CinematicTourManager : MonoBehaviour
             // Ensure "only one AudioListener per scene" constraint
             if (_mainAL) _mainAL.enabled = true;
             if (_cineAL) _cineAL.enabled = false;
+        }
+        else
+        {
+            // mainCam was driven by the tour: back to its own mode and pose
+            mainCam.orthographic = savedOrtho; mainCam.fieldOfView = savedFov;
+            mainCam.transform.SetPositionAndRotation(savedPos, Quaternion.LookRotation(savedFwd, savedUp));
         }
 
         
