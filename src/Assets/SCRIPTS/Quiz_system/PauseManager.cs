@@ -46,7 +46,7 @@ public class PauseManager : MonoBehaviour
 
         // Pause world FX
         foreach (var p in worldParticles)
-            if (p) p.Pause();
+            if (p && p.isPlaying) p.Pause();
 
         foreach (var a in worldAnimators)
             if (a) a.speed = 0f;
@@ -68,7 +68,7 @@ public class PauseManager : MonoBehaviour
 
         // Resume world FX
         foreach (var p in worldParticles)
-            if (p) p.Play();
+            if (p && p.isPaused) p.Play();
 
         foreach (var a in worldAnimators)
             if (a) a.speed = 1f;
