@@ -9,6 +9,7 @@ public class NeighborhoodFeedback : MonoBehaviour
 {
     [Header("Control")]
     private bool _isActive;
+    private Coroutine checkRoutine;
     [SerializeField] private CinematicTourManager cineManager;
 
     [Header("Data")]
@@ -41,9 +42,10 @@ public class NeighborhoodFeedback : MonoBehaviour
         set
         {
             _isActive = value;
+            if (checkRoutine != null) StopCoroutine(checkRoutine);
             if (isActive)
             {
-                StartCoroutine(CheckIndicatorsRoutine());
+                checkRoutine = StartCoroutine(CheckIndicatorsRoutine());
             }
         }
     }
@@ -206,6 +208,7 @@ public class NeighborhoodFeedback : MonoBehaviour
         feedbackWindow.transform.Find("Title").GetComponent<TextMeshProUGUI>().text = title;
         feedbackWindow.transform.Find("Description").GetComponent<TextMeshProUGUI>().text = description;
 
+        feedbackWindow.transform.Find("CloseButton").GetComponent<Button>().onClick.RemoveAllListeners();
         feedbackWindow.transform.Find("CloseButton").GetComponent<Button>().onClick.AddListener(() =>
         {
             feedbackWindow.GetComponent<Ricimi.Popup>().Close();
