@@ -309,6 +309,10 @@ public class WorldTests : GameTest
         check.ReduceHour();
         Assert.Equal("14:00", label.text);
         Assert.Equal(14, c.sun.gameTime.Hour);
+        for (int i = 0; i < 11; i++) check.AddHour();   // past midnight
+        Assert.Equal(("1:00", 1), (label.text, c.sun.gameTime.Hour));
+        check.ReduceHour(); check.ReduceHour();
+        Assert.Equal(("23:00", 23), (label.text, c.sun.gameTime.Hour));
     }
 
     [Fact]

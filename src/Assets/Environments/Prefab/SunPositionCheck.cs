@@ -86,14 +86,14 @@ public class SunPositionCheck : MonoBehaviour
 
     public void AddHour()
     {
-        hour++;
+        hour = (hour + 1) % 24;
         timeValueDisplay.text = string.Format("{0}:00", hour);
         sun.UpdatingSky(month, hour);
     }
 
     public void ReduceHour()
     {
-        hour--;
+        hour = (hour + 23) % 24;
         timeValueDisplay.text = string.Format("{0}:00", hour);
         sun.UpdatingSky(month, hour);
     }
