@@ -135,6 +135,21 @@ public class WorldTests : GameTest
     }
 
     [Fact]
+    public void Night_ambience_fades_in_again_to_its_own_volume_after_a_day()
+    {
+        City c = Build();
+        c.data.enabled = false;
+        Host.Step();
+        foreach (bool day in new[] { false, true, false })
+        {
+            c.weather.ActivateNightMode(day);
+            Host.Run(2.1f, 0.05f);                          // the 2 s crossfade
+        }
+        Assert.True(c.night.isPlaying);
+        Assert.Equal(1f, c.night.volume);
+    }
+
+    [Fact]
     public void Sky_at_startup_is_day_exactly_when_the_sun_stands_above_about_5_degrees()
     {
         City c = Build();

@@ -293,7 +293,7 @@ public class AudioManager : MonoBehaviour
     private float GetCurrentBaseVolume(AudioSource s)
     {
         if (s == null) return 0f;
-        return _baseVolumes.TryGetValue(s, out var v) ? v : 0f;
+        return s.volume;
     }
 
     private void SetSourceBaseVolume(AudioSource s, float baseVolume)
@@ -301,9 +301,8 @@ public class AudioManager : MonoBehaviour
         if (s == null) return;
 
         baseVolume = Mathf.Clamp01(baseVolume);
-        _baseVolumes[s] = baseVolume;
 
-        // AudioListener.volume handles global scaling.
+        // AudioListener.volume handles global scaling; _baseVolumes keeps the configured level.
         s.volume = baseVolume;
     }
 
