@@ -239,10 +239,10 @@ public class WorldTests : GameTest
     }
 
     [Theory]
-    [InlineData(1f / 30f, 1, false, 0.35f)]
-    [InlineData(1f / 60f, 2, true, 0.35f)]
-    [InlineData(1f / 100f, 4, true, 0.6f)]
-    public void Performance_preset_follows_the_frame_rate_measured_after_1_second(float frameTime, int msaa, bool bloomOn, float bloom)
+    [InlineData(1f / 30f, 1, false)]
+    [InlineData(1f / 60f, 2, true)]
+    [InlineData(1f / 100f, 4, true)]
+    public void Performance_preset_follows_the_frame_rate_measured_after_1_second(float frameTime, int msaa, bool bloomOn)
     {
         var urp = ScriptableObject.CreateInstance<UniversalRenderPipelineAsset>();
         GameObject sky = Off("Sky");
@@ -250,7 +250,9 @@ public class WorldTests : GameTest
         sky.SetActive(true);
         Host.Run(1f + 122 * frameTime, frameTime);
         Bloom b = volume.profile.components.OfType<Bloom>().Single();
-        Assert.Equal((msaa, bloomOn, bloom), (urp.msaaSampleCount, b.active, b.intensity.value));
+        Assert.Equal((msaa, bloomOn), (urp.msaaSampleCount, b.active));
+        float exposure = volume.profile.components.OfType<ColorAdjustments>().Single().postExposure.value;
+        Assert.Equal((0.3f, -0.7f), (b.intensity.value, exposure));   // the night look it starts in stays
         Assert.Equal(0, QualitySettings.vSyncCount);
     }
 

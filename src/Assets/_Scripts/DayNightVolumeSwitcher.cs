@@ -485,10 +485,10 @@ public class DayNightVolumeSwitcher : MonoBehaviour
             bool heavy = p == PerfPreset.High;
             bool medOrHigh = p == PerfPreset.Medium || p == PerfPreset.High;
 
+            // the preset turns bloom on or off; its strength stays the day/night look's
             SetOverride<Bloom>(profile, medOrHigh || heavy, b =>
             {
                 b.intensity.overrideState = true;
-                b.intensity.value = heavy ? 0.6f : 0.35f;
             });
 
             bool enableSSAO = (p == PerfPreset.Medium || p == PerfPreset.High);
@@ -499,7 +499,6 @@ public class DayNightVolumeSwitcher : MonoBehaviour
             SetOverride<ColorAdjustments>(profile, true, ca =>
             {
                 ca.postExposure.overrideState = true;
-                ca.postExposure.value = 0f;
             });
         }
     }
