@@ -262,6 +262,7 @@ public class WorldViewTests : GameTest
     public void Culling_hides_items_outside_the_view_margin_or_when_zoomed_out_past_40()
     {
         Camera cam = TopCamera(20);
+        Renderer early = Item(47);                            // enabled before the manager's Awake
         Make<DistanceCullManager>("DistanceCulling");
         Renderer Item(float x)
         {
@@ -271,16 +272,16 @@ public class WorldViewTests : GameTest
             go.AddComponent<DistanceCullItem>();
             return r;
         }
-        Renderer[] items = { Item(0), Item(39), Item(47) };   // viewport x 0.5, 1.05, 1.16
+        Renderer[] items = { Item(0), Item(39), Item(47), early };   // viewport x 0.5, 1.05, 1.16, 1.16
         string Shown() => string.Concat(items.Select(r => r.enabled ? "1" : "0"));
         Host.Run(0.6f);
-        Assert.Equal("110", Shown());
+        Assert.Equal("1100", Shown());
         cam.orthographicSize = 41;
         Host.Run(0.5f);
-        Assert.Equal("000", Shown());
+        Assert.Equal("0000", Shown());
         cam.orthographicSize = 20;
         Host.Run(0.5f);
-        Assert.Equal("110", Shown());
+        Assert.Equal("1100", Shown());
     }
 
     [Fact]

@@ -18,6 +18,15 @@ public class DistanceCullItem : MonoBehaviour
         }
     }
 
+    // An item enabled before the manager's Awake registers here, once every Awake has run
+    void Start()
+    {
+        if (DistanceCullManager.Instance != null)
+        {
+            DistanceCullManager.Instance.Register(this);
+        }
+    }
+
     void OnDisable()
     {
         if (DistanceCullManager.Instance != null)
