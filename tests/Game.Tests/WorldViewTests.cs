@@ -367,4 +367,21 @@ public class WorldViewTests : GameTest
         Assert.Empty(Rings());
         Assert.Single(audio.OneShots);
     }
+
+    [Fact]
+    public void World_space_pulse_rings_go_when_the_effect_is_disabled_mid_pulse()
+    {
+        var ring = new GameObject("Ring");
+        ring.AddComponent<SpriteRenderer>();
+        GameObject go = WorldTests.Off("Marker");
+        var pulse = go.AddComponent<PulseRingEffect>();
+        (pulse.Mode, pulse.RingPrefab) = (PulseRingEffect.PulseMode.WorldSpace, Host.MakePrefab(ring));
+        go.SetActive(true);
+        pulse.TriggerOnce();
+        Host.Run(0.3f);
+        Assert.Equal(2, Object.FindObjectsOfType<SpriteRenderer>().Length);
+        pulse.enabled = false;
+        Host.Run(1f);
+        Assert.Empty(Object.FindObjectsOfType<SpriteRenderer>());
+    }
 }

@@ -118,6 +118,10 @@ public class PulseRingEffect : MonoBehaviour
     /// <summary>Call after setting an object inactive to give the rings a chance to reappear later.</summary>
     private void ResetAllRings()
     {
+        // World-space rings are not pooled: remove those still animating
+        foreach (var ring in _activeRings)
+            if (ring != null && !_uiRingPool.Contains(ring)) Destroy(ring);
+
         // Clear all tracking state so stale coroutines don't block future rings
         _activeRings.Clear();
 
@@ -322,6 +326,7 @@ public class PulseRingEffect : MonoBehaviour
             yield break;
         }
 
+        _activeRings.Add(ring);
         float elapsed = 0f;
         Vector3 startScale = Vector3.one * StartSizeMultiplier;
         Vector3 endScale = Vector3.one * EndSizeMultiplier;
@@ -341,6 +346,7 @@ public class PulseRingEffect : MonoBehaviour
             yield return null;
         }
 
+        _activeRings.Remove(ring);
         Destroy(ring);
     }
 
