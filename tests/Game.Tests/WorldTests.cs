@@ -71,6 +71,7 @@ public class WorldTests : GameTest
         c.sun = c.sky.AddComponent<SunPosition>();
         c.look = Switcher(c.sky, out c.volume);
         Wire(c.look, "nightSkybox", new Material(Shader.Find("Skybox")) { name = "NightSky" });
+        Wire(c.look, "daySkybox", new Material(Shader.Find("Skybox")) { name = "DaySky" });
         Wire(c.look, "mainDirectionalLight", c.sunObj.GetComponent<Light>());
         GameObject dm = Off("DataManager");
         c.data = dm.AddComponent<DataManager>(); c.time = dm.AddComponent<TimeManagement>();
@@ -236,6 +237,14 @@ public class WorldTests : GameTest
         Assert.Equal(-15f, c.volume.profile.components.OfType<WhiteBalance>().Single().temperature.value, 3);
         Assert.Equal("NightSky", RenderSettings.skybox.name);
         Assert.Equal((0.5f, 0.2f), (RenderSettings.ambientIntensity, c.sunObj.GetComponent<Light>().intensity));
+
+        c.look.SetDay(true);
+        Assert.Equal(("DaySky", 1f, 1.2f), (RenderSettings.skybox.name, RenderSettings.ambientIntensity, c.sunObj.GetComponent<Light>().intensity));
+        c.look.SetNight();
+        Host.Run(0.2f, 0.05f);
+        c.look.SetDay(true);                                // while the blend to night runs
+        Host.Run(2.1f, 0.05f);
+        Assert.Equal((0.05f, "DaySky"), (c.Vignette, RenderSettings.skybox.name));
     }
 
     [Theory]

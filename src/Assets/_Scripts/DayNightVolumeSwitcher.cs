@@ -222,8 +222,10 @@ public class DayNightVolumeSwitcher : MonoBehaviour
     {
         if (instant)
         {
+            if (blendRoutine != null) StopCoroutine(blendRoutine);
             ApplySettings(day, true);
             ApplyFog(true);
+            ApplyDaySkybox(false);
             return;
         }
         StartBlend(day, true);
@@ -234,8 +236,10 @@ public class DayNightVolumeSwitcher : MonoBehaviour
     {
         if (instant)
         {
+            if (blendRoutine != null) StopCoroutine(blendRoutine);
             ApplySettings(night, true);
             ApplyFog(false);
+            ApplyNightSkybox(false);
             return;
         }
         StartBlend(night, false);
