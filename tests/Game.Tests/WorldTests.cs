@@ -277,6 +277,11 @@ public class WorldTests : GameTest
         Assert.Equal(0.18f + 0.38f, vig.intensity.value, 3);
         Host.Run(2f, 0.05f);
         Assert.Equal((0.18f, Color.black), (vig.intensity.value, vig.color.value));
+        look.TriggerVignetteEvent(DayNightVolumeSwitcher.VignetteEventType.MissionAccomplished);
+        Host.Run(0.4f, 0.05f);
+        look.TriggerVignetteEvent(DayNightVolumeSwitcher.VignetteEventType.MissionAccomplished);   // again at the peak
+        Host.Run(2.4f, 0.05f);
+        Assert.Equal(0.18f, vig.intensity.value, 3);
 
         look.TriggerVignetteEvent(DayNightVolumeSwitcher.VignetteEventType.FinalMissionTension);
         Host.Run(1f, 0.05f);

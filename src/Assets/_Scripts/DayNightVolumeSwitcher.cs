@@ -154,6 +154,7 @@ public class DayNightVolumeSwitcher : MonoBehaviour
     ShadowsMidtonesHighlights smh;
     Tonemapping tm;
     Coroutine blendRoutine, skyboxRoutine;
+    VolumeSettings currentLook;   // the day or night look applied or blended to last
 
     UniversalRenderPipelineAsset CurrentURP => (UniversalRenderPipelineAsset)GraphicsSettings.defaultRenderPipeline;
 
@@ -250,6 +251,7 @@ public class DayNightVolumeSwitcher : MonoBehaviour
     void StartBlend(VolumeSettings target, bool toDay)
     {
         if (blendRoutine != null) StopCoroutine(blendRoutine);
+        currentLook = target;
         blendRoutine = StartCoroutine(BlendTo(target, toDay, blendDuration));
     }
 
@@ -314,6 +316,7 @@ public class DayNightVolumeSwitcher : MonoBehaviour
 
     void ApplySettings(VolumeSettings s, bool instant)
     {
+        currentLook = s;
         ca.postExposure.value = s.postExposure;
         ca.contrast.value = s.contrast;
         ca.saturation.value = s.saturation;
@@ -672,8 +675,9 @@ public class DayNightVolumeSwitcher : MonoBehaviour
     {
         if (vig == null) { Debug.LogError("[Vignette] vig is null — was Awake called? Is DayNightVolumeSwitcher enabled?"); yield break; }
 
-        float baseIntensity = vig.intensity.value;
-        Color baseColor = vig.color.value;
+        // the base is the look's vignette, not the current one that a running pulse may have raised
+        float baseIntensity = currentLook.vignetteIntensity;
+        Color baseColor = currentLook.vignetteColor;
 
         float targetIntensity = Mathf.Clamp01(baseIntensity + s.peakIntensity);
 
@@ -693,8 +697,9 @@ public class DayNightVolumeSwitcher : MonoBehaviour
         if (s.holdDuration > 0f)
             yield return new WaitForSeconds(s.holdDuration);
 
-        // Fade back to base
-        float restoreIntensity = baseIntensity;
+        // Fade back to base (the look's, which a day/night switch may have changed meanwhile)
+        float restoreIntensity = currentLook.vignetteIntensity;
+        baseColor = currentLook.vignetteColor;
         float fromIntensity = vig.intensity.value;
         Color fromColor = vig.color.value;
 
