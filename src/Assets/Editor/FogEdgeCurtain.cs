@@ -91,6 +91,12 @@ public class FogEdgeCurtain : MonoBehaviour
             var mf = go.GetComponent<MeshFilter>();
             if (mf == null) mf = go.AddComponent<MeshFilter>();
         }
+        else if (fogMaterial != null)
+        {
+            // An existing wall takes a changed fog material too, in the same queue.
+            transform.Find(name).GetComponent<MeshRenderer>().sharedMaterial = fogMaterial;
+            fogMaterial.renderQueue = 3000;
+        }
         return transform.Find(name);
     }
 
