@@ -106,7 +106,7 @@ public class TimeManagement : MonoBehaviour
 
         float exactCurrentHour = (float)((exactCurrentDay - currentDay) * 24) + 1;
         currentHour = (int)Math.Floor(exactCurrentHour);
-        radialTimerValue = exactCurrentYear / 10;
+        radialTimerValue = 1 - (exactCurrentYear / 10);
     }
 
     void UpdateMonthAndSeason()
