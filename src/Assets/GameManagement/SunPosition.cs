@@ -108,7 +108,7 @@ public class SunPosition : MonoBehaviour
 
         gameTime = new DateTime(gameTime.Year, month, day, hour, minute, gameTime.Second);
 
-        Vector3 calculatedSunDirecction = CalculateSunPosition(gameTime, 52.2, 4.5);
+        Vector3 calculatedSunDirecction = CalculateSunPosition(gameTime, latitude, longitude);
 
 
         sunObject.transform.localEulerAngles = calculatedSunDirecction;
@@ -175,7 +175,7 @@ public class SunPosition : MonoBehaviour
         gameTime = new DateTime(gameTime.Year, month, day, givenHour, minute, gameTime.Second);
         Vector3 currentSunPosition = sunObject.transform.localEulerAngles;
 
-        Vector3 newSunPosition = CalculateSunPosition(gameTime, 52.2, 4.5);
+        Vector3 newSunPosition = CalculateSunPosition(gameTime, latitude, longitude);
 
         if (currentSunPosition != newSunPosition)
         {
@@ -183,7 +183,7 @@ public class SunPosition : MonoBehaviour
             while (time < 1f)
             {
                 time += Time.deltaTime / sunLerpSeconds;
-                sunObject.transform.localEulerAngles = Vector3.Slerp(currentSunPosition, newSunPosition, time);
+                sunObject.transform.localRotation = Quaternion.Slerp(Quaternion.Euler(currentSunPosition), Quaternion.Euler(newSunPosition), time);
                 yield return null;
 
             }

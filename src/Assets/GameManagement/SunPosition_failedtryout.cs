@@ -112,7 +112,7 @@ public class SunPosition_failedtryout : MonoBehaviour
 
         gameTime = new DateTime(gameTime.Year, month, day, hour, minute, gameTime.Second);
 
-        Vector3 targetEuler = CalculateSunPosition(gameTime, 52.2, 4.5);
+        Vector3 targetEuler = CalculateSunPosition(gameTime, latitude, longitude);
         sunObject.transform.localEulerAngles = targetEuler;
         float altitudeDeg = targetEuler.x;
 
@@ -159,7 +159,7 @@ public class SunPosition_failedtryout : MonoBehaviour
 
             gameTime = new DateTime(gameTime.Year, month, day, hour, minute, gameTime.Second);
 
-            Vector3 targetEuler = CalculateSunPosition(gameTime, 52.2, 4.5);
+            Vector3 targetEuler = CalculateSunPosition(gameTime, latitude, longitude);
 
             // current actual rotation
             var from = sunObject.transform.localRotation;
@@ -171,7 +171,7 @@ public class SunPosition_failedtryout : MonoBehaviour
             if (stepAngle > 0.01f)
             {
                 // degrees per "beat"
-                float stepDeg = (stepAngle / Mathf.Max(0.001f, sunLerpSeconds)) * Time.unscaledDeltaTime;
+                float stepDeg = (stepAngle / Mathf.Max(0.001f, sunLerpSeconds)) * updateInterval;
                 sunObject.transform.localRotation = Quaternion.RotateTowards(from, to, stepDeg);
             }
 
