@@ -175,11 +175,6 @@ public class DayNightVolumeSwitcher : MonoBehaviour
             return;
         }
 
-        if (SystemInfo.graphicsMemorySize <= 1024 || !SystemInfo.supportsComputeShaders)
-            ApplyPerfPreset(PerfPreset.Low, volume);
-        else
-            StartCoroutine(AutoDetectAndApplyPreset());
-
         if (daySkybox) _daySkyboxInst = new Material(daySkybox);
         if (nightSkybox) _nightSkyboxInst = new Material(nightSkybox);
 
@@ -206,6 +201,12 @@ public class DayNightVolumeSwitcher : MonoBehaviour
         tm = live.Add<Tonemapping>(true);
         tm.SetAllOverridesTo(true);
 
+        // the preset goes to the live profile, once it exists
+        if (SystemInfo.graphicsMemorySize <= 1024 || !SystemInfo.supportsComputeShaders)
+            ApplyPerfPreset(PerfPreset.Low, volume);
+        else
+            StartCoroutine(AutoDetectAndApplyPreset());
+
         ApplySettings(night, true);           // start at night
         ApplyBaseLiftGammaOnce(1.10f, 0.90f, 0.12f);
 
@@ -213,9 +214,16 @@ public class DayNightVolumeSwitcher : MonoBehaviour
         {
             RenderSettings.fog = true;
             RenderSettings.fogMode = fogMode;
-            RenderSettings.fogDensity = dayFogDensity;
-            RenderSettings.fogColor = dayFogColor;
+            RenderSettings.fogDensity = nightFogDensity;   // the night look it starts in
+            RenderSettings.fogColor = nightFogColor;
         }
+    }
+
+    void OnDestroy()
+    {
+        if (live) Destroy(live);
+        if (_daySkyboxInst) Destroy(_daySkyboxInst);
+        if (_nightSkyboxInst) Destroy(_nightSkyboxInst);
     }
 
     // ---------------- API ----------------
