@@ -122,6 +122,8 @@ public class BuildingUpgradeEffect : UnityEngine.MonoBehaviour
     private LineRenderer _circleRenderer;
     private LineRenderer _circleRendererInner;
     private bool _circleActive;
+    private readonly System.Collections.Generic.List<Material> _circleMaterials =
+        new System.Collections.Generic.List<Material>();   // made per instance, destroyed with it
     private float _circleAge;
     private float _circleDuration;
 
@@ -157,6 +159,11 @@ public class BuildingUpgradeEffect : UnityEngine.MonoBehaviour
         EnsureParticleTexture();
         SetupAudio();
         SetupCircleRenderer();
+    }
+
+    private void OnDestroy()
+    {
+        foreach (Material mat in _circleMaterials) Destroy(mat);
     }
 
     private void Update()
@@ -527,6 +534,7 @@ public class BuildingUpgradeEffect : UnityEngine.MonoBehaviour
         mat.SetFloat("_Surface", 1f);      // Transparent
         mat.SetFloat("_Blend",   0f);      // Alpha blend (_Blend=0); use 1 for Additive
         lr.material = mat;
+        _circleMaterials.Add(mat);
         lr.enabled  = false;
         return lr;
     }

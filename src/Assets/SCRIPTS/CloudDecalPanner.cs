@@ -59,6 +59,12 @@ public class CloudDecalPanner : MonoBehaviour
         runtimeMat.SetFloat(_StrengthID, isNight ? nightStrength : dayStrength);
     }
 
+    /* --------------------------------------------------------------- */
+    private void OnDestroy()
+    {
+        if (runtimeMat) Destroy(runtimeMat);
+    }
+
     /* ------------------------------------------------------------------
        Cached shader IDs (internal to Graph)
        ------------------------------------------------------------------ */
