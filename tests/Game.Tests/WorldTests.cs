@@ -71,6 +71,7 @@ public class WorldTests : GameTest
         c.sun = c.sky.AddComponent<SunPosition>();
         c.look = Switcher(c.sky, out c.volume);
         Wire(c.look, "nightSkybox", new Material(Shader.Find("Skybox")) { name = "NightSky" });
+        Wire(c.look, "daySkybox", new Material(Shader.Find("Skybox")) { name = "DaySky" });
         Wire(c.look, "mainDirectionalLight", c.sunObj.GetComponent<Light>());
         GameObject dm = Off("DataManager");
         c.data = dm.AddComponent<DataManager>(); c.time = dm.AddComponent<TimeManagement>();
@@ -132,6 +133,21 @@ public class WorldTests : GameTest
         Assert.True(c.night.isPlaying, "night ambience");
         Assert.Equal(0.18f, c.Vignette, 3);                 // DayNightVolumeSwitcher.SetNight on the same object
         Assert.Equal(0.008f, RenderSettings.fogDensity, 4);
+    }
+
+    [Fact]
+    public void Night_ambience_fades_in_again_to_its_own_volume_after_a_day()
+    {
+        City c = Build();
+        c.data.enabled = false;
+        Host.Step();
+        foreach (bool day in new[] { false, true, false })
+        {
+            c.weather.ActivateNightMode(day);
+            Host.Run(2.1f, 0.05f);                          // the 2 s crossfade
+        }
+        Assert.True(c.night.isPlaying);
+        Assert.Equal(1f, c.night.volume);
     }
 
     [Fact]
@@ -221,13 +237,21 @@ public class WorldTests : GameTest
         Assert.Equal(-15f, c.volume.profile.components.OfType<WhiteBalance>().Single().temperature.value, 3);
         Assert.Equal("NightSky", RenderSettings.skybox.name);
         Assert.Equal((0.5f, 0.2f), (RenderSettings.ambientIntensity, c.sunObj.GetComponent<Light>().intensity));
+
+        c.look.SetDay(true);
+        Assert.Equal(("DaySky", 1f, 1.2f), (RenderSettings.skybox.name, RenderSettings.ambientIntensity, c.sunObj.GetComponent<Light>().intensity));
+        c.look.SetNight();
+        Host.Run(0.2f, 0.05f);
+        c.look.SetDay(true);                                // while the blend to night runs
+        Host.Run(2.1f, 0.05f);
+        Assert.Equal((0.05f, "DaySky"), (c.Vignette, RenderSettings.skybox.name));
     }
 
     [Theory]
-    [InlineData(1f / 30f, 1, false, 0.35f)]
-    [InlineData(1f / 60f, 2, true, 0.35f)]
-    [InlineData(1f / 100f, 4, true, 0.6f)]
-    public void Performance_preset_follows_the_frame_rate_measured_after_1_second(float frameTime, int msaa, bool bloomOn, float bloom)
+    [InlineData(1f / 30f, 1, false)]
+    [InlineData(1f / 60f, 2, true)]
+    [InlineData(1f / 100f, 4, true)]
+    public void Performance_preset_follows_the_frame_rate_measured_after_1_second(float frameTime, int msaa, bool bloomOn)
     {
         var urp = ScriptableObject.CreateInstance<UniversalRenderPipelineAsset>();
         GameObject sky = Off("Sky");
@@ -235,7 +259,9 @@ public class WorldTests : GameTest
         sky.SetActive(true);
         Host.Run(1f + 122 * frameTime, frameTime);
         Bloom b = volume.profile.components.OfType<Bloom>().Single();
-        Assert.Equal((msaa, bloomOn, bloom), (urp.msaaSampleCount, b.active, b.intensity.value));
+        Assert.Equal((msaa, bloomOn), (urp.msaaSampleCount, b.active));
+        float exposure = volume.profile.components.OfType<ColorAdjustments>().Single().postExposure.value;
+        Assert.Equal((0.3f, -0.7f), (b.intensity.value, exposure));   // the night look it starts in stays
         Assert.Equal(0, QualitySettings.vSyncCount);
     }
 
@@ -251,6 +277,11 @@ public class WorldTests : GameTest
         Assert.Equal(0.18f + 0.38f, vig.intensity.value, 3);
         Host.Run(2f, 0.05f);
         Assert.Equal((0.18f, Color.black), (vig.intensity.value, vig.color.value));
+        look.TriggerVignetteEvent(DayNightVolumeSwitcher.VignetteEventType.MissionAccomplished);
+        Host.Run(0.4f, 0.05f);
+        look.TriggerVignetteEvent(DayNightVolumeSwitcher.VignetteEventType.MissionAccomplished);   // again at the peak
+        Host.Run(2.4f, 0.05f);
+        Assert.Equal(0.18f, vig.intensity.value, 3);
 
         look.TriggerVignetteEvent(DayNightVolumeSwitcher.VignetteEventType.FinalMissionTension);
         Host.Run(1f, 0.05f);
@@ -309,6 +340,10 @@ public class WorldTests : GameTest
         check.ReduceHour();
         Assert.Equal("14:00", label.text);
         Assert.Equal(14, c.sun.gameTime.Hour);
+        for (int i = 0; i < 11; i++) check.AddHour();   // past midnight
+        Assert.Equal(("1:00", 1), (label.text, c.sun.gameTime.Hour));
+        check.ReduceHour(); check.ReduceHour();
+        Assert.Equal(("23:00", 23), (label.text, c.sun.gameTime.Hour));
     }
 
     [Fact]

@@ -154,6 +154,7 @@ public class DayNightVolumeSwitcher : MonoBehaviour
     ShadowsMidtonesHighlights smh;
     Tonemapping tm;
     Coroutine blendRoutine, skyboxRoutine;
+    VolumeSettings currentLook;   // the day or night look applied or blended to last
 
     UniversalRenderPipelineAsset CurrentURP => (UniversalRenderPipelineAsset)GraphicsSettings.defaultRenderPipeline;
 
@@ -173,11 +174,6 @@ public class DayNightVolumeSwitcher : MonoBehaviour
             enabled = false;
             return;
         }
-
-        if (SystemInfo.graphicsMemorySize <= 1024 || !SystemInfo.supportsComputeShaders)
-            ApplyPerfPreset(PerfPreset.Low, volume);
-        else
-            StartCoroutine(AutoDetectAndApplyPreset());
 
         if (daySkybox) _daySkyboxInst = new Material(daySkybox);
         if (nightSkybox) _nightSkyboxInst = new Material(nightSkybox);
@@ -205,6 +201,12 @@ public class DayNightVolumeSwitcher : MonoBehaviour
         tm = live.Add<Tonemapping>(true);
         tm.SetAllOverridesTo(true);
 
+        // the preset goes to the live profile, once it exists
+        if (SystemInfo.graphicsMemorySize <= 1024 || !SystemInfo.supportsComputeShaders)
+            ApplyPerfPreset(PerfPreset.Low, volume);
+        else
+            StartCoroutine(AutoDetectAndApplyPreset());
+
         ApplySettings(night, true);           // start at night
         ApplyBaseLiftGammaOnce(1.10f, 0.90f, 0.12f);
 
@@ -212,9 +214,16 @@ public class DayNightVolumeSwitcher : MonoBehaviour
         {
             RenderSettings.fog = true;
             RenderSettings.fogMode = fogMode;
-            RenderSettings.fogDensity = dayFogDensity;
-            RenderSettings.fogColor = dayFogColor;
+            RenderSettings.fogDensity = nightFogDensity;   // the night look it starts in
+            RenderSettings.fogColor = nightFogColor;
         }
+    }
+
+    void OnDestroy()
+    {
+        if (live) Destroy(live);
+        if (_daySkyboxInst) Destroy(_daySkyboxInst);
+        if (_nightSkyboxInst) Destroy(_nightSkyboxInst);
     }
 
     // ---------------- API ----------------
@@ -222,8 +231,10 @@ public class DayNightVolumeSwitcher : MonoBehaviour
     {
         if (instant)
         {
+            if (blendRoutine != null) StopCoroutine(blendRoutine);
             ApplySettings(day, true);
             ApplyFog(true);
+            ApplyDaySkybox(false);
             return;
         }
         StartBlend(day, true);
@@ -234,8 +245,10 @@ public class DayNightVolumeSwitcher : MonoBehaviour
     {
         if (instant)
         {
+            if (blendRoutine != null) StopCoroutine(blendRoutine);
             ApplySettings(night, true);
             ApplyFog(false);
+            ApplyNightSkybox(false);
             return;
         }
         StartBlend(night, false);
@@ -246,6 +259,7 @@ public class DayNightVolumeSwitcher : MonoBehaviour
     void StartBlend(VolumeSettings target, bool toDay)
     {
         if (blendRoutine != null) StopCoroutine(blendRoutine);
+        currentLook = target;
         blendRoutine = StartCoroutine(BlendTo(target, toDay, blendDuration));
     }
 
@@ -310,6 +324,7 @@ public class DayNightVolumeSwitcher : MonoBehaviour
 
     void ApplySettings(VolumeSettings s, bool instant)
     {
+        currentLook = s;
         ca.postExposure.value = s.postExposure;
         ca.contrast.value = s.contrast;
         ca.saturation.value = s.saturation;
@@ -485,10 +500,10 @@ public class DayNightVolumeSwitcher : MonoBehaviour
             bool heavy = p == PerfPreset.High;
             bool medOrHigh = p == PerfPreset.Medium || p == PerfPreset.High;
 
+            // the preset turns bloom on or off; its strength stays the day/night look's
             SetOverride<Bloom>(profile, medOrHigh || heavy, b =>
             {
                 b.intensity.overrideState = true;
-                b.intensity.value = heavy ? 0.6f : 0.35f;
             });
 
             bool enableSSAO = (p == PerfPreset.Medium || p == PerfPreset.High);
@@ -499,7 +514,6 @@ public class DayNightVolumeSwitcher : MonoBehaviour
             SetOverride<ColorAdjustments>(profile, true, ca =>
             {
                 ca.postExposure.overrideState = true;
-                ca.postExposure.value = 0f;
             });
         }
     }
@@ -669,8 +683,9 @@ public class DayNightVolumeSwitcher : MonoBehaviour
     {
         if (vig == null) { Debug.LogError("[Vignette] vig is null — was Awake called? Is DayNightVolumeSwitcher enabled?"); yield break; }
 
-        float baseIntensity = vig.intensity.value;
-        Color baseColor = vig.color.value;
+        // the base is the look's vignette, not the current one that a running pulse may have raised
+        float baseIntensity = currentLook.vignetteIntensity;
+        Color baseColor = currentLook.vignetteColor;
 
         float targetIntensity = Mathf.Clamp01(baseIntensity + s.peakIntensity);
 
@@ -690,8 +705,9 @@ public class DayNightVolumeSwitcher : MonoBehaviour
         if (s.holdDuration > 0f)
             yield return new WaitForSeconds(s.holdDuration);
 
-        // Fade back to base
-        float restoreIntensity = baseIntensity;
+        // Fade back to base (the look's, which a day/night switch may have changed meanwhile)
+        float restoreIntensity = currentLook.vignetteIntensity;
+        baseColor = currentLook.vignetteColor;
         float fromIntensity = vig.intensity.value;
         Color fromColor = vig.color.value;
 
