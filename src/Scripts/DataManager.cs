@@ -313,9 +313,9 @@ public class DataManager : MonoBehaviour
         }
 
         double gekocht = PlayerPrefs.GetInt("bandbreedteAfnameRuntime", 20);
-        double teruggeleverdTaal = PlayerPrefs.GetInt("bandbreedteTerugleveringRuntime", 20) * -1;
+        double teruggeleverd = PlayerPrefs.GetInt("bandbreedteTerugleveringRuntime", 20) * -1;
 
-        double overschotRatio = Math.Abs(jaarpiekOverschot / teruggeleverdTaal * 100);
+        double overschotRatio = Math.Abs(jaarpiekOverschot / teruggeleverd * 100);
         double tekortRatio = Math.Abs(jaarpiekTekort / gekocht * 100);
 
         gameFlow.energyPrice = energiekostenPerKwh;
@@ -393,8 +393,8 @@ public class DataManager : MonoBehaviour
 
     public bool IsNettoBelowZeroSpringSummer(Dictionary<DateTime, double> nettoPerUur)
     {
-        DateTime besideSpring = new DateTime(2024, 3, 21);
-        DateTime besideEndSummer = new DateTime(2024, 8, 20, 23, 59, 59);
+        DateTime startSpring = new DateTime(2024, 3, 21);
+        DateTime endSummer = new DateTime(2024, 8, 20, 23, 59, 59);
 
         bool hasData = false;
         foreach (var kvp in nettoPerUur)
@@ -402,7 +402,7 @@ public class DataManager : MonoBehaviour
             DateTime dt = kvp.Key;
             double nettoValue = kvp.Value;
 
-            if (dt >= besideSpring && dt <= besideEndSummer)
+            if (dt >= startSpring && dt <= endSummer)
             {
                 hasData = true;
 
