@@ -112,7 +112,7 @@ public class UI_ShowHolonInfo : MonoBehaviour
         bandbreedteTerugInt = PlayerPrefs.GetInt("bandbreedteTerugleveringRuntime");
 
         double afnInt = Math.Abs(bandbreedteAfnInt);
-        double terTug = -Math.Abs(bandbreedteTerugInt);
+        double terugInt = -Math.Abs(bandbreedteTerugInt);
 
         double bbCapMax = holonManager.buurtbatterijCapaciteit;
         if (bbCapMax <= 1e-6) bbCapMax = 1.0;
@@ -142,8 +142,8 @@ public class UI_ShowHolonInfo : MonoBehaviour
         double absAfnInt = Math.Abs(afnInt);
         if (absAfnInt > maxAbsEnergiehuishouden) maxAbsEnergiehuishouden = absAfnInt;
 
-        double absTerTug = Math.Abs(terTug);
-        if (absTerTug > maxAbsEnergiehuishouden) maxAbsEnergiehuishouden = absTerTug;
+        double absTerugInt = Math.Abs(terugInt);
+        if (absTerugInt > maxAbsEnergiehuishouden) maxAbsEnergiehuishouden = absTerugInt;
 
         if (maxOfData_part <= 1e-6) maxOfData_part = 1.0;
         if (maxAbsEnergiehuishouden <= 1e-6) maxAbsEnergiehuishouden = 1.0;
@@ -151,7 +151,7 @@ public class UI_ShowHolonInfo : MonoBehaviour
         double totaalVermogenTrans = holonInventory.Container[0].totaalVermogen;
         if (totaalVermogenTrans <= 1e-6) totaalVermogenTrans = 1.0;
 
-        double totaalVermogen255 = totaalVermogenTrans;
+        double totaalVermogenSchaal = totaalVermogenTrans;
 
         double viewMax = maxAbsEnergiehuishouden;
 
@@ -161,7 +161,7 @@ public class UI_ShowHolonInfo : MonoBehaviour
             if (bbNormalized < 0) bbNormalized = 0;
             if (bbNormalized > 1) bbNormalized = 1;
 
-            double bbScaledToTotaalVermogen = bbNormalized * totaalVermogen255;
+            double bbScaledToTotaalVermogen = bbNormalized * totaalVermogenSchaal;
             if (bbScaledToTotaalVermogen > viewMax) viewMax = bbScaledToTotaalVermogen;
         }
 
@@ -179,7 +179,7 @@ public class UI_ShowHolonInfo : MonoBehaviour
             double bbScaled = _weeklyBbData[i] / bbCapMax;
             if (bbScaled < 0) bbScaled = 0;
             if (bbScaled > 1) bbScaled = 1;
-            bbScaled = bbScaled * totaalVermogen255;
+            bbScaled = bbScaled * totaalVermogenSchaal;
 
             graphChartPI.DataSource.AddPointToCategory("Energie Huishouden", i, valueAfname);
             if (batteryPresent)
@@ -190,7 +190,7 @@ public class UI_ShowHolonInfo : MonoBehaviour
                 graphChartPI.DataSource.AddPointToCategory("Bandbreedte netbudget afname", i,afnInt);
 
             if (gameFlowManager.gameModeActive == 0 || (gameFlowManager.missionsCompleted.Sum() >= 5 && gameFlowManager.missionsCompleted.Sum() < 6))
-                graphChartPI.DataSource.AddPointToCategory("Bandbreedte netbudget teruglevering", i, terTug);
+                graphChartPI.DataSource.AddPointToCategory("Bandbreedte netbudget teruglevering", i, terugInt);
         }
 
         graphChartPI.DataSource.EndBatch();
