@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 public class CameraBehavior : MonoBehaviour
 {
     private Vector3 Origin;
-    private Vector3 Diference;
+    private Vector3 Difference;
 
     [Header("Zoom")]
     [SerializeField] private float MouseZoomSpeed = 10;
@@ -101,8 +101,8 @@ public class CameraBehavior : MonoBehaviour
 
         if (Input.GetMouseButton(0) && canDrag)
         {
-            Diference = MousePos() - transform.position;
-            Vector3 newPos = Origin - Diference;
+            Difference = MousePos() - transform.position;
+            Vector3 newPos = Origin - Difference;
 
             // Use ortho bounds (X,Y) depending on active camera mode
             float minX, maxX, minY, maxY;
