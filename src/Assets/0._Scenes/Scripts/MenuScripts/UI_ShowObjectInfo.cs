@@ -374,8 +374,7 @@ public class UI_ShowObjectInfo : MonoBehaviour
         {
             return;
         }
-        var writevalue = value;
-        seizoenSelectieDropDown.SetValueWithoutNotify(writevalue);
+        seizoenSelectieDropDown.SetValueWithoutNotify(value);
         seizoenSelectieDropDown.RefreshShownValue();
     }
 
