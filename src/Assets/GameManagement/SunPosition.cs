@@ -108,10 +108,10 @@ public class SunPosition : MonoBehaviour
 
         gameTime = new DateTime(gameTime.Year, month, day, hour, minute, gameTime.Second);
 
-        Vector3 calculatedSunDirecction = CalculateSunPosition(gameTime, latitude, longitude);
+        Vector3 calculatedSunDirection = CalculateSunPosition(gameTime, latitude, longitude);
 
 
-        sunObject.transform.localEulerAngles = calculatedSunDirecction;
+        sunObject.transform.localEulerAngles = calculatedSunDirection;
 
         angleToScale = -1 + (newRotation.x - -20) / (200 + 20) * (1 - -1);
         parabOutput = Math.Pow(angleToScale, 2);
