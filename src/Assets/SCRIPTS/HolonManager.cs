@@ -110,9 +110,7 @@ public class HolonManager : MonoBehaviour
 
         for(int i = 0; i < 1; i++)
         {
-            int capaciteit = buurtbatterijCapaciteit;
-
-            var (investering, onderhoud) = energyProfileData.CalcBuurtBatterijInvestering(capaciteit);
+            var (investering, onderhoud) = energyProfileData.CalcBuurtBatterijInvestering(buurtbatterijCapaciteit);
             double curtailmentInvestering = 0;
             double curtailmentOnderhoud = 0;
 
