@@ -362,7 +362,6 @@ public class UI_UpdateDashboard : MonoBehaviour
             float elapsed = 0f;
             while (elapsed < interval)
             {
-
                 float wave = Mathf.Sin(elapsed * (2f * Mathf.PI / interval) - Mathf.PI / 2f);
                 float normalized = 0.5f * (1f + wave);
                 float emissionIntensity = Mathf.Lerp(-10f, 10f, normalized);
