@@ -91,11 +91,11 @@ public class TimeManagement : MonoBehaviour
 
         currentYear = (int)Math.Floor(exactCurrentYear);
 
-        float exactCurrentMonth = (float)((exactCurrentYear - currentYear) * 12) + 1;
+        float exactCurrentMonth = (exactCurrentYear - currentYear) * 12 + 1;
 
         currentMonth = (int)Math.Floor(exactCurrentMonth);
         gameMonth = 3; //start in spring
-        float exactCurrentDay = (float)((exactCurrentMonth - currentMonth) * 30) + 1;
+        float exactCurrentDay = (exactCurrentMonth - currentMonth) * 30 + 1;
         currentDay = (int)Math.Floor(exactCurrentDay);
 
         if (currentMonth == 2)
@@ -104,7 +104,7 @@ public class TimeManagement : MonoBehaviour
         }
 
 
-        float exactCurrentHour = (float)((exactCurrentDay - currentDay) * 24) + 1;
+        float exactCurrentHour = (exactCurrentDay - currentDay) * 24 + 1;
         currentHour = (int)Math.Floor(exactCurrentHour);
         radialTimerValue = 1 - (exactCurrentYear / 10);
     }
@@ -169,10 +169,10 @@ public class TimeManagement : MonoBehaviour
 
             currentYear = (int)Math.Floor(exactCurrentYear);
 
-            float exactCurrentMonth = (float)((exactCurrentYear - currentYear) * 12) + 1;
+            float exactCurrentMonth = (exactCurrentYear - currentYear) * 12 + 1;
             currentMonth = (int)Math.Floor(exactCurrentMonth);
 
-            float exactCurrentDay = (float)((exactCurrentMonth - currentMonth) * 30) + 1;
+            float exactCurrentDay = (exactCurrentMonth - currentMonth) * 30 + 1;
 
             if (currentDay != (int)Math.Floor(exactCurrentDay))
             {
@@ -181,7 +181,7 @@ public class TimeManagement : MonoBehaviour
                 currentDay = (int)Math.Floor(exactCurrentDay);
             }
 
-            float exactCurrentHour = (float)((exactCurrentDay - currentDay) * 24) + 1;
+            float exactCurrentHour = (exactCurrentDay - currentDay) * 24 + 1;
             currentHour = (int)Math.Floor(exactCurrentHour);
             radialTimerValue = 1 - (exactCurrentYear / 10);
             switch (gameMonth)
