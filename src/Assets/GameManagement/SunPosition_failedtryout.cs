@@ -286,7 +286,7 @@ public class SunPosition_failedtryout : MonoBehaviour
         double siderealTimeUT = siderealTimeHours * 15 + longitude;
 
         // Refine to number of days (fractional) to specific time.  
-        julianCenturies = (julianDate + (double)dateTime.TimeOfDay.TotalHours / 24.0) / 36525.0;
+        julianCenturies = (julianDate + dateTime.TimeOfDay.TotalHours / 24.0) / 36525.0;
 
         // Solar Coordinates
         double meanLongitude = CorrectAngle(Deg2Rad * (280.466 + 36000.77 * julianCenturies));
